@@ -21,5 +21,9 @@ namespace Fennelin {
         /// and have an accessible property facade.
         /// </summary>
         Private,
+        /// <summary>
+        /// No accessibility was chosen; never written into generated code.
+        /// </summary>
+        Invalid,
     }
 }

@@ -98,7 +98,7 @@ namespace Fennelin.Primitives
             return name;
         }
 
-        public string GetValueString<T>(T value, bool silverlight)
+        public string GetValueString<T>(T value, bool silverlight = false)
         {
             if (value == null)
                 return "null";

@@ -11,13 +11,13 @@ namespace Fennelin.Primitives
 	public static class Util
 	{
 
-		public static string Capitalize(string value)
+		public static string Capitalize(this string value)
 		{
 			Ensure.NotNullOrEmpty(value);
 			return Char.ToUpperInvariant(value[0]) + value.Substring(1);
 		}
 
-		public static string Lowercase(string value)
+		public static string Lowercase(this string value)
 		{
 			Ensure.NotNullOrEmpty(value);
 
@@ -33,7 +33,7 @@ namespace Fennelin.Primitives
 			}
 		}
 
-		public static IEnumerable<T> Enumerate<T>(T start, Func<T, T> next) where T : class
+		public static IEnumerable<T> Enumerate<T>(this T start, Func<T, T> next) where T : class
 		{
 			// A null step function yields just the start value; a null start yields nothing.
 			next = next ?? new Func<T, T>(x => null);
@@ -46,17 +46,17 @@ namespace Fennelin.Primitives
 			}
 		}
 
-		public static string Join(IEnumerable<string> collection, string separator)
+		public static string Join(this IEnumerable<string> collection, string separator)
 		{
 			return Join(collection, separator, (i, s) => s);
 		}
 
-		public static string Join<T>(IEnumerable<T> collection, string separator, Func<int, T, string> toString)
+		public static string Join<T>(this IEnumerable<T> collection, string separator, Func<int, T, string> toString)
 		{
 			return Join(collection, (i, last) => separator, toString);
 		}
 
-		public static string Join<T>(IEnumerable<T> collection, Func<int, bool, string> separator, Func<int, T, string> toString)
+		public static string Join<T>(this IEnumerable<T> collection, Func<int, bool, string> separator, Func<int, T, string> toString)
 		{
 			Ensure.NotNull(collection, separator, toString);
 
@@ -65,7 +65,7 @@ namespace Fennelin.Primitives
 			return sb.ToString();
 		}
 
-		public static void Iterate<T>(IEnumerable<T> collection, Action<int, bool> separate, Action<int, T> operate)
+		public static void Iterate<T>(this IEnumerable<T> collection, Action<int, bool> separate, Action<int, T> operate)
 		{
 			Ensure.NotNull(collection, separate, operate);
 
@@ -94,7 +94,7 @@ namespace Fennelin.Primitives
 			return member.GetCustomAttributes(typeof(T), true).Cast<T>().FirstOrDefault();
 		}
 
-		public static Extensions GetUsedExtensions(IEnumerable<Member> members)
+		public static Extensions GetUsedExtensions(this IEnumerable<Member> members)
 		{
 			return members
 				.Where(m => m != null)

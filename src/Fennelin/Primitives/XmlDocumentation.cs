@@ -75,7 +75,7 @@ namespace Fennelin.Primitives
         ///   'summary' element.
         /// </summary>
         /// <param name = "element">The element in question.</param>
-        public static string GetElementValue(XElement element)
+        public static string GetElementValue(this XElement element)
         {
             Ensure.NotNull(element);
             // FirstNode is dereferenced directly, so an element with no child nodes fails here.

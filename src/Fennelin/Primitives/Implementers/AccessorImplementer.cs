@@ -8,7 +8,7 @@ namespace Fennelin.Primitives.Implementers {
     /// Base class for implementing/composing any writable member of a partial type.
     /// </summary>
     /// <typeparam name="T">Self referential type for component hierarchy. (ie. class TMyClass : PartialMethodGroup&lt;TMyClass&gt;)</typeparam>
-    public abstract class AccessorImplementer<T> : Implementer<T> where T : Implementer<T> {
+    public abstract class AccessorImplementer<T> : Implementer<T> {
         private readonly List<Guard> guards_ = new List<Guard>();
         private readonly List<AttributeMember> attributes_ = new List<AttributeMember>();
 

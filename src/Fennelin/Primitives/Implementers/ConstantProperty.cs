@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Fennelin.Primitives.Helpers;
 using Fennelin.Primitives.Members;
 
 namespace Fennelin.Primitives.Implementers

@@ -31,7 +31,7 @@ namespace Fennelin.Primitives.Implementers
 
         public override sealed string FieldName
         {
-            get { return this.AccessorName + this.MemberKind; }
+            get { return this.AccessorName + MemberKind; }
         }
 
 
@@ -326,11 +326,11 @@ namespace Fennelin.Primitives.Implementers
                     Doc = this.CreateAccessorDoc(),
                     Modifiers = this.AccessorModifiers,
                     ObserveMember = this.CreateAccessorBlock(
-                        this.ObserveAccessorName, 
+                        ObserveAccessorName, 
                         string.Format("return ({0})this.GetValue({1});",
                         this.TypeName, this.DependencyPropertyObserveName)),
                     UpdateMember = this.CreateAccessorBlock(
-                        (this.SetterAccessibility > this.Accessibility ? GetAccessibilityValue(this.SetterAccessibility) + " " : "") + this.UpdateAccessorName,
+                        (this.SetterAccessibility > this.Accessibility ? GetAccessibilityValue(this.SetterAccessibility) + " " : "") + UpdateAccessorName,
                         string.Format("this.SetValue({0}, value);", 
                         this.DependencyPropertyUpdateName)),
                 };
@@ -594,7 +594,7 @@ namespace Fennelin.Primitives.Implementers
 
             if (this.Attached && this.Description == null)
             {
-                accessorDoc.UseIncludeTag().UseDocMembers(useAttributes: false);
+                accessorDoc.UseIncludeTag().UseDocMembers(onlyDocMembers: false);
             }
 
             return accessorDoc;
@@ -845,7 +845,7 @@ namespace Fennelin.Primitives.Implementers
             // this property.
             MethodInfo member = typeof(RangeBase).GetMethod("OnMinimumChanged", BindingFlags.Instance | BindingFlags.NonPublic);
             string documentedMember = member.DeclaringType.FullName + ".Minimum";
-            string typeNamePrefix = Doc.GetDocTypeName(this.Parent.TypeNamePrefix, isFullName: true);
+            string typeNamePrefix = Doc.GetDocTypeName(this.Parent.TypeNamePrefix, showNumberedGenericArguments: null);
 
             IEnumerable<ParameterMember> parameters = MethodMember.GetParameters(member, (name, type, description) =>
                 {
@@ -1254,7 +1254,7 @@ namespace Fennelin.Primitives.Implementers
                     }
 
                     var p = this.CreateParameter(name, type, description);
-                    p.Doc.AddReplacement(dockPropertyType.FullName + '"', "{0}\"", Doc.GetDocTypeName(TypeName, isFullName: true));
+                    p.Doc.AddReplacement(dockPropertyType.FullName + '"', "{0}\"", Doc.GetDocTypeName(TypeName, showNumberedGenericArguments: null));
                     
                     return p;
                 });
@@ -1267,16 +1267,16 @@ namespace Fennelin.Primitives.Implementers
             string format = getAccessor ? "return ({0}){1}.GetValue({2});" : "{1}.SetValue({2}, value);";
 
             BlockMember block = new BlockMember(memberName, string.Format(format, this.TypeName, validName, callName));
-            // The target is guarded against null, including when the target type is a value type,
-            // before GetValue or SetValue is called on it.
-            block.AddGuards(Guard.NotNull(this.CreateDoc(), valueParameter.Name, checkValueType: true));
+            // The target is guarded against null, with the exception always described since only doc
+            // members are written, before GetValue or SetValue is called on it.
+            block.AddGuards(Guard.NotNull(this.CreateDoc(), valueParameter.Name, forceDescription: true));
 
             XElement docMember = XmlDocumentation.GetDocMember(member);
 
             Doc doc = this.CreateDoc()
                 .AddReplacement(dock.FullName + "." + dockPropertyName, "P:{0}.{1}", Doc.GetDocTypeName(this.Parent.TypeFullName), this.AccessorName)
                 .AddDocElements(XmlDocumentation.FilterElements(docMember, "param"))
-                .UseDocMembers(useAttributes: true);
+                .UseDocMembers(onlyDocMembers: true);
 
             if (this.Description != null)
             {

@@ -6,7 +6,6 @@ using System.Reflection;
 using System.Xml.Linq;
 using Fennelin.Primitives.Members;
 using Member = Fennelin.Primitives.Members.Member;
-using Fennelin.Primitives.Builders;
 
 namespace Fennelin.Primitives.Implementers {
 

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
+using Fennelin.Primitives.Helpers;
 using Fennelin.Primitives.Members;
 
 namespace Fennelin.Primitives.Implementers

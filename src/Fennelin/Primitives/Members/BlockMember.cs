@@ -51,6 +51,10 @@ namespace Fennelin.Primitives.Members {
             return this;
         }
 
+        public BlockMember AddGuards(params Guard[] newGuards) {
+            return AddGuards(newGuards.AsEnumerable());
+        }
+
         protected override void WriteCore(ICodeWriter writer) {
             // The compact one-line form is used only when there is no pre-content, no content
             // action and no guard; with name "get" and value "return x;" it writes "get { return

@@ -93,7 +93,7 @@ namespace Fennelin.Primitives.Members
         /// The include type is parentType when given, otherwise name, so a member's include file is
         /// named after its declaring type.
         /// </summary>
-        public Doc(string fullyQualifiedName, string name, string type, string parentType)
+        public Doc(string fullyQualifiedName, string name, string type, string parentType = null)
             : this(fullyQualifiedName, parentType ?? name, StandardReplacements, StandardExpanders)
         {
             Ensure.NotNullOrEmpty(name);

@@ -67,6 +67,9 @@ namespace Fennelin.Primitives.Members {
         public InitializationMember(string name, Action<ICodeWriter> valueWriter)
             : this(name, "", false, null, valueWriter) {}
         
+        private InitializationMember(string name, string type, bool isTypeRequired, string value)
+            : this(name, type, isTypeRequired, value, w => w.Write(value)) {}
+
         /// <summary>
         /// The value writer must be non-null, because WriteCore always invokes it.
         /// </summary>

@@ -39,7 +39,7 @@ namespace Fennelin.Primitives.Members
             get { return body_; }
         }
 
-        public MethodMember(string name, string returnType, BlockMember body)
+        public MethodMember(string name, string returnType, BlockMember body = null)
             : base(name, returnType, !IsConstructor(body), "public")
         {
             body_ = body;

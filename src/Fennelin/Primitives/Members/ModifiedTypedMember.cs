@@ -42,6 +42,11 @@ namespace Fennelin.Primitives.Members
             attributes_.AddRange(attributes);
         }
 
+        public void AddAttributes(params AttributeMember[] attributes)
+        {
+            AddAttributes(attributes.AsEnumerable());
+        }
+
         protected override void PreWrite(ICodeWriter writer)
         {
             base.PreWrite(writer);
