@@ -62,7 +62,7 @@ namespace CyveVio
 				{
 					Console.WriteLine("  Project: " + project.DisplayName);
 
-					foreach(var file in project.TemplateFiles)
+					foreach(var file in project.FennelinFiles)
 					{
 						Console.WriteLine("    File: " + file.FilePath);
 						// Reuses the single template model for every file, and a failure is only
@@ -181,13 +181,13 @@ namespace CyveVio
 			var contents = templateData_.SourceFileContents;
 
 			var references = contents.GetReferences();
-			// Documentation is included only when the referenced Includes.tt assigns an external
-			// documentation prefix; with no such include it is always left out.
+			// Descriptions are left out only when the referenced Includes.tt assigns an external
+			// documentation prefix, since Fennelin then forbids them; with no such include they are written.
 			var includes = references.FirstOrDefault(path => Ex.OrdinalEqual(Path.GetFileName(path), "Includes.tt"));
 			Boolean ignoreDocumentation;
 			if(includes == null)
 			{
-				ignoreDocumentation = true;
+				ignoreDocumentation = false;
 			}
 			else
 			{
@@ -198,7 +198,7 @@ namespace CyveVio
 
 				var includesText = File.ReadAllText(includesPath);
 
-				ignoreDocumentation = !AssignsExternalDocumentationPrefix.IsMatch(includesText);
+				ignoreDocumentation = AssignsExternalDocumentationPrefix.IsMatch(includesText);
 			}
 
 			var window = new SnippetWindow(this, ignoreDocumentation);

@@ -55,7 +55,7 @@ namespace CyveVio.Primitives
                         }
                     }
                 }
-                else if (textbox.SelectedText.Contains(Environment.NewLine) || (textbox.SelectionStart == lineStart && textbox.SelectionLength + Extensions.NewLineLength == text.Length))
+                else if (textbox.SelectedText.Contains(Environment.NewLine) || (textbox.SelectionStart == lineStart && textbox.SelectionLength + Ex.NewLineLength == text.Length))
                 {
                     // A selection ending exactly at the start of a line leaves that line
                     // untouched, so the block stops at the line before.
@@ -68,7 +68,7 @@ namespace CyveVio.Primitives
                     var lines = Enumerable.Range(line, lineEnd - line + 1).Select(i => textbox.GetLineText(i)).ToArray();
                     textbox.SelectionStart = lineStart;
                     textbox.SelectionLength = lines.Sum(l => l.Length);
-                    var f = modifiers == ModifierKeys.None ? (Func<StringBuilder, string, StringBuilder>)((sb, l) => sb.Append(Extensions.TabString).Append(l)) :
+                    var f = modifiers == ModifierKeys.None ? (Func<StringBuilder, string, StringBuilder>)((sb, l) => sb.Append(Ex.TabString).Append(l)) :
                             modifiers == ModifierKeys.Shift ? (Func<StringBuilder, string, StringBuilder>)((sb, l) => sb.Append(l.Substring(CalculateRemovedWhitespace(l, 0)))) :
                             null;
                     if(f.HasValue())
