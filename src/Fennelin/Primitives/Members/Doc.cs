@@ -301,7 +301,7 @@ namespace Fennelin.Primitives.Members
             }
 
             var valueIndex = 0;
-            for (var startIndex = value.IndexOf(ExpanderDelimiter, valueIndex); startIndex >= 0; startIndex = value.IndexOf(ExpanderDelimiter, valueIndex + 1))
+            for (var startIndex = value.IndexOf(ExpanderDelimiter, valueIndex); startIndex >= 0; startIndex = value.IndexOf(ExpanderDelimiter, valueIndex))
             {
                 newValue.Append(value.Substring(valueIndex, startIndex - valueIndex));
 
