@@ -51,5 +51,6 @@ namespace Fennelin.Tests
 
             Assert.Equal(Lines("private int c;", "#if SL", "private int a;", "#else", "private int b;", "#endif", "", "partial void OnCountChanged();"), writer.ToString());
         }
+
     }
 }
