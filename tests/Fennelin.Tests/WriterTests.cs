@@ -51,6 +51,5 @@ namespace Fennelin.Tests
 
             Assert.Equal(Lines("private int c;", "#if SL", "private int a;", "#else", "private int b;", "#endif", "", "partial void OnCountChanged();"), writer.ToString());
         }
-
     }
 }
