@@ -30,6 +30,13 @@ namespace CyveVio.Primitives
 
         public static readonly int NewLineLength = Environment.NewLine.Length;
 
+        private static readonly Dictionary<Type, string> TypeAliases = new Dictionary<Type, string>
+        {
+            { typeof(bool), "bool" }, { typeof(byte), "byte" }, { typeof(char), "char" }, { typeof(decimal), "decimal" },
+            { typeof(double), "double" }, { typeof(float), "float" }, { typeof(int), "int" }, { typeof(long), "long" },
+            { typeof(object), "object" }, { typeof(short), "short" }, { typeof(string), "string" }, { typeof(void), "void" },
+        };
+
         public static bool HasValue<T>(this T value) where T : class
         {
             return value != null;
@@ -247,15 +254,9 @@ namespace CyveVio.Primitives
         /// </summary>
         public static string GetTypeName(Type type)
         {
-            var alias = new Dictionary<Type, string>
+            if (TypeAliases.ContainsKey(type))
             {
-                { typeof(bool), "bool" }, { typeof(byte), "byte" }, { typeof(char), "char" }, { typeof(decimal), "decimal" },
-                { typeof(double), "double" }, { typeof(float), "float" }, { typeof(int), "int" }, { typeof(long), "long" },
-                { typeof(object), "object" }, { typeof(short), "short" }, { typeof(string), "string" }, { typeof(void), "void" },
-            };
-            if (alias.ContainsKey(type))
-            {
-                return alias[type];
+                return TypeAliases[type];
             }
 
             if (!type.IsGenericType)

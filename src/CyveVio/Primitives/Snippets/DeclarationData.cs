@@ -59,7 +59,7 @@ namespace CyveVio.Primitives.Snippets
 		}
 
 		/// <summary>
-		/// One chained declaration as templates write them, e.g.
+		/// One chained declaration as templates write them, with the arguments chosen at construction, e.g.
 		/// <c>    .AddMutableProperty&lt;int&gt;( "count", "the number of items", p => p</c> then
 		/// <c>        .SetDefaultValue( 5 ) )</c>, with set members only where they are set.
 		/// </summary>
@@ -73,16 +73,15 @@ namespace CyveVio.Primitives.Snippets
 			}
 
 			sb.Append('(');
-			var arguments = Arguments.Where(a => !(ignoreDocumentation && a.IsDescription)).ToArray();
-			for (int i = 0; i < arguments.Length; ++i)
+			for (int i = 0; i < Arguments.Count; ++i)
 			{
-				arguments[i].AppendTo(sb.Append(i == 0 ? " " : ", "));
+				Arguments[i].AppendTo(sb.Append(i == 0 ? " " : ", "));
 			}
 
 			var setGroups = MemberGroups.Where(g => g.IsSet).ToArray();
 			if (setGroups.Any())
 			{
-				sb.Append(arguments.Any() ? ", " : " ").AppendLine("p => p");
+				sb.Append(Arguments.Any() ? ", " : " ").AppendLine("p => p");
 				foreach (var group in setGroups)
 				{
 					group.AppendTo(sb);
