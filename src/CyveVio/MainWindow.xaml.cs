@@ -182,7 +182,8 @@ namespace CyveVio
 
 			var references = contents.GetReferences();
 			// Descriptions are left out only when the referenced Includes.tt assigns an external
-			// documentation prefix, since Fennelin then forbids them; with no such include they are written.
+			// documentation prefix, since Fennelin then forbids them; with no such include they
+			// are written.
 			var includes = references.FirstOrDefault(path => Ex.OrdinalEqual(Path.GetFileName(path), "Includes.tt"));
 			Boolean ignoreDocumentation;
 			if(includes == null)
