@@ -56,10 +56,5 @@ namespace CyveVio.Primitives
 			var root = Path.GetFullPath(rootDirectory).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
 			return path.StartsWith(root, StringComparison.OrdinalIgnoreCase) ? path.Substring(root.Length) : path;
 		}
-
-		public override string ToString()
-		{
-			return DisplayName;
-		}
 	}
 }

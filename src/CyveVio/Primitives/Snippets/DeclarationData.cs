@@ -29,7 +29,7 @@ namespace CyveVio.Primitives.Snippets
 			var configure = parameters.LastOrDefault(p => IsConfigure(p.ParameterType));
 			_privateBackingFieldForProperty_Arguments = parameters
 				.Where(p => p != configure)
-				.Select(p => new ArgumentData(Capitalize(p.Name), p.ParameterType, p.Name == "description" ? description : null))
+				.Select(p => new ArgumentData(p.Name.Capitalize(), p.ParameterType, p.Name == "description" ? description : null))
 				.Where(a => !(ignoreDocumentation && a.IsDescription))
 				.ToReadOnlyCollection();
 			_privateBackingFieldForProperty_MemberGroups = GetMemberGroups(configure).ToReadOnlyCollection();
@@ -115,11 +115,6 @@ namespace CyveVio.Primitives.Snippets
 				.Select(m => new SetMemberData(m.Name.Substring(3), m.GetParameters()[0].ParameterType, m))
 				.GroupBy(s => s.Method.GetCustomAttribute<CategoryAttribute>().GetValueOrDefault(a => a.Category, s.Name))
 				.Select(g => new SetMemberGroupData(g));
-		}
-
-		private static string Capitalize(string name)
-		{
-			return char.ToUpperInvariant(name[0]) + name.Substring(1);
 		}
 	}
 }
