@@ -22,7 +22,7 @@ namespace Fennelin {
         /// </summary>
         Private,
         /// <summary>
-        /// No accessibility was chosen; never written into generated code.
+        /// Set on an event so that its raiser falls back to protected access.
         /// </summary>
         Invalid,
     }

@@ -97,7 +97,7 @@ namespace Fennelin {
             // Matching uses substring search, so a symbol also matches other symbols that contain
             // it as text, for example "SL" within "SL4".
             return Covers(target) || target.IsUnconditional ||
-                target.ConditionalSymbol.Contains(Symbol) && !target.ConditionalSymbol.Contains("!" + Symbol);
+                target.ConditionalSymbol.Contains(ConditionalSymbol) && !target.ConditionalSymbol.Contains("!" + ConditionalSymbol);
         }
 
         /// <summary>

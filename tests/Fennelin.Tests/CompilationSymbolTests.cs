@@ -38,6 +38,14 @@ namespace Fennelin.Tests
         }
 
         [Fact]
+        public void CompatibilityOfElseConditionsKeepsTheNegation()
+        {
+            Assert.True(NotDebug.Compatible(NotDebug));
+            Assert.False(NotDebug.Compatible(Debug));
+            Assert.True(NotDebug.Compatible(new CompilationSymbol("SL && !DEBUG")));
+        }
+
+        [Fact]
         public void ASymbolSortsBeforeItsElseCondition()
         {
             var sorted = new[] { NotDebug, new CompilationSymbol("A", true), Debug, new CompilationSymbol("A") }.OrderBy(c => c).ToArray();

@@ -52,7 +52,7 @@ namespace Fennelin.Primitives.Implementers
                 {
                     // Unconditional implementers contribute no symbol; if any are conditional, the
                     // call is wrapped in an #if over the OR of their symbols, e.g. "#if A || B".
-                    IEnumerable<string> symbols = conditionalINotifyPropertyChanged_.Where(c => !c.IsUnconditional).Select(c => c.Symbol);
+                    IEnumerable<string> symbols = conditionalINotifyPropertyChanged_.Where(c => !c.IsUnconditional).Select(c => c.ConditionalSymbol);
                     string condition = Util.Join(symbols, " || ");
 
                     bool hasCondition = !string.IsNullOrEmpty(condition);
