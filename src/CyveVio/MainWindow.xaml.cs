@@ -369,17 +369,12 @@ namespace CyveVio
 
 		private static void UpdateTextTransformTool()
 		{
-			var rootPath = Environment.GetEnvironmentVariable("ProgramFiles(x86)") ?? Environment.GetEnvironmentVariable("ProgramFiles");
+			var rootPath = Ex.ProgramFilesDirectory;
 			// Writes a progress message into the path setting while searching; it is overwritten
 			// with the result below.
 			Properties.Settings.Default.TextTransformPath = Ex.With("Searching for {0} under {1}", "TextTransform.exe", rootPath);
 
-			var matches = Ex.GetFiles(rootPath, "TextTransform.exe").ToArray();
-			// Sorted by path so the last entry is taken as the newest install, assuming version
-			// folders sort in ascending order.
-			Array.Sort(matches);
-
-			var newestPath = matches.LastOrDefault();
+			var newestPath = Ex.FindProgramFile("TextTransform.exe");
 			Properties.Settings.Default.TextTransformPath = newestPath ?? Ex.With("Error: Could not find {0} under {1}", "TextTransform.exe", rootPath);
 
 			Properties.Settings.Default.Save();

@@ -268,6 +268,9 @@ namespace CyveVio
         if (success)
         {
           selectedProject.TemplateFiles.Add(templateFile);
+          // The list's items are a snapshot of the projects' files, so they are refreshed before the
+          // new file can be selected.
+          FileItems.Refresh();
           SelectedFile = templateFile;
           SelectFile();
         }

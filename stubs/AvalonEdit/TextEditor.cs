@@ -4,6 +4,7 @@ using System;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using System.Windows.Media;
 using ICSharpCode.AvalonEdit.Document;
 using ICSharpCode.AvalonEdit.Editing;
@@ -16,6 +17,11 @@ namespace ICSharpCode.AvalonEdit
         private readonly TextArea textArea_ = new TextArea();
         private readonly TextDocument document_ = new TextDocument();
         private readonly TextEditorOptions options_ = new TextEditorOptions();
+
+        /// <summary>
+        /// What Tab inserts when tabs are converted to spaces.
+        /// </summary>
+        private const string IndentationString = "    ";
 
         public TextEditor()
         {
@@ -30,6 +36,16 @@ namespace ICSharpCode.AvalonEdit
                 if (textArea_.Text != document_.Text)
                 {
                     textArea_.Text = document_.Text;
+                }
+            };
+            textArea_.PreviewKeyDown += (sender, e) =>
+            {
+                if (e.Key == Key.Tab && Keyboard.Modifiers == ModifierKeys.None && options_.ConvertTabsToSpaces)
+                {
+                    int start = textArea_.SelectionStart;
+                    textArea_.SelectedText = IndentationString;
+                    textArea_.Select(start + IndentationString.Length, 0);
+                    e.Handled = true;
                 }
             };
             AddVisualChild(textArea_);
@@ -147,6 +163,8 @@ namespace ICSharpCode.AvalonEdit.Editing
         {
             AcceptsReturn = true;
             AcceptsTab = true;
+            // Find Next and Replace select matches while the Find window is active.
+            IsInactiveSelectionHighlightEnabled = true;
             HorizontalScrollBarVisibility = ScrollBarVisibility.Auto;
             VerticalScrollBarVisibility = ScrollBarVisibility.Auto;
             TextView = new Rendering.TextView(this);

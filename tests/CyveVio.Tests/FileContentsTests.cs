@@ -67,5 +67,19 @@ namespace CyveVio.Tests
                 Assert.Contains("../../Shared/Fennelin.tt", contents.Content);
             }
         }
+
+        [Fact]
+        public void SaveWritesAFileInAFolderThatDoesNotExistYet()
+        {
+            using (var folder = new TestFolder())
+            {
+                var path = folder.Combine("Controls/New/X.b.tt");
+                var contents = new FileContents(new FileData(path, folder.Path, null)) { Content = "Text" };
+
+                Assert.True(contents.Save());
+
+                Assert.Equal("Text", File.ReadAllText(path));
+            }
+        }
     }
 }

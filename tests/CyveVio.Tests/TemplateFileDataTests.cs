@@ -38,7 +38,8 @@ namespace CyveVio.Tests
                 Assert.True(data.Save(true), data.CurrentStatusText);
 
                 Assert.Equal("// 49", File.ReadAllText(folder.Combine("Project/Controls/X.b.cs")).Trim());
-                Assert.True(File.Exists(folder.Combine("Project/bin/Debug/Includes.tt")));
+                Assert.Single(new ProjectData(folder.Combine("Project/Project.csproj")).TemplateFiles);
+                Assert.Empty(Directory.GetFiles(folder.Combine("Project/bin/Debug"), "*.tt"));
             }
         }
 

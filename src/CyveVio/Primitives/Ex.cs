@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -83,7 +84,7 @@ namespace CyveVio.Primitives
 
         public static string With(this string format, params object[] args)
         {
-            return string.Format(format, args);
+            return string.Format(CultureInfo.InvariantCulture, format, args);
         }
 
         /// <summary>
@@ -187,9 +188,9 @@ namespace CyveVio.Primitives
         }
 
         /// <summary>
-        /// Saves to the path, checking a read-only file out first. An error that the message builder
-        /// explains is shown with Retry and Cancel: Retry saves again, Cancel gives false. Other errors
-        /// propagate.
+        /// Saves to the path, creating its folder and checking a read-only file out first. An error that
+        /// the message builder explains is shown with Retry and Cancel: Retry saves again, Cancel gives
+        /// false. Other errors propagate.
         /// </summary>
         public static bool Retry(string path, Action<string> save, string caption, Func<Exception, string> buildMessage)
         {
@@ -197,6 +198,7 @@ namespace CyveVio.Primitives
             {
                 try
                 {
+                    Directory.CreateDirectory(Path.GetDirectoryName(path));
                     if (File.Exists(path) && new FileInfo(path).IsReadOnly)
                     {
                         path.CallSourceControlTool(SourceControlAction.Edit);
@@ -227,16 +229,41 @@ namespace CyveVio.Primitives
             return MessageBox.Show(message + Environment.NewLine + Environment.NewLine + "OK to retry.", caption, MessageBoxButton.OKCancel, MessageBoxImage.Warning) == MessageBoxResult.OK;
         }
 
+        public static string ProgramFilesDirectory
+        {
+            get { return Environment.GetEnvironmentVariable("ProgramFiles(x86)") ?? Environment.GetEnvironmentVariable("ProgramFiles"); }
+        }
+
         /// <summary>
-        /// Runs the source control tool of the settings on the file; true when it succeeds. With no tool
-        /// set, there is nothing to run.
+        /// The last file of that name under the Program Files folder, or null when there is none.
+        /// </summary>
+        public static string FindProgramFile(string fileName)
+        {
+            var matches = GetFiles(ProgramFilesDirectory, fileName).ToArray();
+            // Sorted by path so the last entry is taken as the newest install, assuming version
+            // folders sort in ascending order.
+            Array.Sort(matches);
+            return matches.LastOrDefault();
+        }
+
+        /// <summary>
+        /// Runs the source control tool of the settings on the file; true when it succeeds. When the
+        /// setting names no file, the tool is searched for under Program Files and kept in the
+        /// setting; with none found, there is nothing to run.
         /// </summary>
         public static bool CallSourceControlTool(this string path, SourceControlAction action)
         {
             var settings = Settings.Default;
             if (!File.Exists(settings.SourceControlPath))
             {
-                return true;
+                var toolPath = FindProgramFile(settings.SourceControlSearchName);
+                if (toolPath == null)
+                {
+                    return true;
+                }
+
+                settings.SourceControlPath = toolPath;
+                settings.Save();
             }
 
             var actionArguments = action == SourceControlAction.Add ? settings.SourceControlAddArguments : settings.SourceControlEditArguments;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
@@ -129,7 +130,8 @@ namespace CyveVio.Primitives
         /// <summary>
         /// Runs TextTransform.exe on the template's shadow in its project's output folder, where the
         /// built assembly that the template reflects on lies, with each include it references copied
-        /// beside it.
+        /// beside it. The shadow and the copies are deleted once the tool has run, so they are never
+        /// listed as templates.
         /// </summary>
         private bool Transform(FileContents contents, string outputPath)
         {
@@ -138,11 +140,14 @@ namespace CyveVio.Primitives
             Directory.CreateDirectory(binDirectory);
 
             var shadowPath = Path.Combine(binDirectory, SourceFile.Name);
+            var copies = new List<string> { shadowPath };
             var templateDirectory = Path.GetDirectoryName(contents.FilePath);
             foreach (var include in contents.SaveShadow(shadowPath))
             {
                 var includePath = Path.GetFullPath(Path.Combine(templateDirectory, include));
-                File.Copy(includePath, Path.Combine(binDirectory, Path.GetFileName(includePath)), true);
+                var copyPath = Path.Combine(binDirectory, Path.GetFileName(includePath));
+                File.Copy(includePath, copyPath, true);
+                copies.Add(copyPath);
             }
 
             var start = new ProcessStartInfo(Settings.Default.TextTransformPath, Ex.With("-out \"{0}\" \"{1}\"", outputPath, shadowPath))
@@ -173,6 +178,7 @@ namespace CyveVio.Primitives
                 process.BeginOutputReadLine();
                 process.BeginErrorReadLine();
                 process.WaitForExit();
+                copies.ForEach(File.Delete);
 
                 var success = process.ExitCode == 0;
                 CurrentStatusText = success ? "Saved and transformed " + SourceFile.Name : messages.ToString().Trim();
