@@ -66,10 +66,11 @@ namespace CyveVio
 					{
 						Console.WriteLine("    File: " + file.FilePath);
 						// Reuses the single template model for every file, and a failure is only
-						// reported, so the batch continues with the remaining files.
+						// reported, so the batch continues with the remaining files. The
+						// transformation is forced, so unchanged templates are transformed too.
 						templateData_.SourceFile = file;
 
-						if(!Save(false))
+						if(!Save(true))
 						{
 							Console.WriteLine("      Failure:");
 							Console.WriteLine(templateData_.CurrentStatusText);

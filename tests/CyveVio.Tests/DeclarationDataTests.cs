@@ -85,6 +85,25 @@ namespace CyveVio.Tests
             Assert.Equal("        .SetDefaultExpression( \"Create()\" )" + Environment.NewLine, group.AppendTo(new System.Text.StringBuilder()).ToString());
         }
 
+        [Flags]
+        public enum Sides { None = 0, Left = 1, Right = 2 }
+
+        [DefaultValue("Left,Right")]
+        private static void SetEdges(Sides sides) { }
+
+        private static void SetFill(Sides sides) { }
+
+        [Fact]
+        public void AFlagsDefaultListsItsOwnPartsForItsMemberAlone()
+        {
+            var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
+            var edges = new SetMemberData("Edges", typeof(Sides), typeof(DeclarationDataTests).GetMethod("SetEdges", flags));
+            var fill = new SetMemberData("Fill", typeof(Sides), typeof(DeclarationDataTests).GetMethod("SetFill", flags));
+
+            Assert.Equal(new[] { "Left", "Right" }, edges.Entries);
+            Assert.Equal(new[] { "None", "Left", "Right" }, fill.Entries);
+        }
+
         [Fact]
         public void ASharedNameGroupWritesAnUnlistedValueWithItsSecondMember()
         {

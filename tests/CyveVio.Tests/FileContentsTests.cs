@@ -25,6 +25,8 @@ namespace CyveVio.Tests
                     "\t.Add(\"(text)\", typeof( int ))   ",
                     "\tif (x) Run(Go(1));",
                     "#>",
+                    "Text (kept)",
+                    "<# Run(y); #>  ",
                     "Text (kept)"));
 
                 var expected = string.Join(Environment.NewLine,
@@ -34,6 +36,8 @@ namespace CyveVio.Tests
                     "    .Add( \"(text)\", typeof(int) )",
                     "    if( x ) Run( Go( 1 ) );",
                     "#>",
+                    "Text (kept)",
+                    "<# Run( y ); #>",
                     "Text (kept)",
                     "");
                 Assert.Equal(expected, contents.Content);

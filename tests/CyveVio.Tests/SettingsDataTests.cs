@@ -48,6 +48,9 @@ namespace CyveVio.Tests
                 var path = Setting("SourceControlPath", typeof(string), "");
 
                 Assert.Throws<FileNotFoundException>(() => path.SerializedValue = folder.Combine("missing.exe"));
+                Assert.Equal("", path.SerializedValue);
+                Assert.Equal("", path.Setting.SerializedValue);
+                Assert.Equal("", path.Value);
 
                 path.SerializedValue = "\"" + tool + "\"";
                 Assert.Equal(tool, path.SerializedValue);

@@ -327,7 +327,7 @@ namespace CyveVio.Primitives {
 
                     formatted = replaced.Replace(EscapedLeftParenthesis, "(").Replace(EscapedRightParenthesis, ")");
 
-                    if(line.EndsWith("#>")) {
+                    if(trimmed.EndsWith("#>")) {
                         lastTokenLine = "";
                     }
                 }

@@ -47,9 +47,12 @@ namespace CyveVio.Primitives
             var inlines = textBlock.Inlines;
             var inline = GetInline(textBlock);
             // Clearing first matters because an Inline can belong to only one collection; a value
-            // set to null still adds null after the clear.
+            // set to null leaves the collection empty.
             inlines.Clear();
-            inlines.Add(inline);
+            if (inline != null)
+            {
+                inlines.Add(inline);
+            }
         }
     }
 }

@@ -79,8 +79,9 @@ namespace CyveVio.Primitives
             bool findOnly = !findNext.HasValue && !search.IsFindOperation;
             bool next = findNext ?? search.Next;
 
-            var searcher = GetSearcher(search.Find, next, search.UseRegex, search.CaseSensitive);
-            // Replace all runs only in replace mode when no direction was forced.
+            // Replace all runs only in replace mode when no direction was forced. It walks every
+            // line from its start, so it always searches forward.
+            var searcher = GetSearcher(search.Find, next || (findOnly && search.All), search.UseRegex, search.CaseSensitive);
             bool foundText = findOnly && search.All ? ReplaceAll(editor, search, searcher) : FindReplace(editor, search, searcher, next, findOnly);
 
             if(!foundText)
@@ -191,9 +192,10 @@ namespace CyveVio.Primitives
 
             int step = next ? 1 : -1;
 
-            // When doing a next search with some text selected, the next result needs to be one character later.
-            // Otherwise we will keep finding the same match if our pattern doesn't have any lookbehind.
-            if(next && editor.SelectionLength == 0)
+            // With no selection the search starts at the caret, so a forward match may start there
+            // and a backward one may end there. With text selected, the first step of the loop moves
+            // one character past it, so the selected match is not found again.
+            if(editor.SelectionLength == 0)
                 firstIndex -= step;
 
             return GetMatches(editor, searcher, lines, next, firstIndex);
@@ -239,8 +241,9 @@ namespace CyveVio.Primitives
                 }
                 else
                 {
-                    // Backward searches take the last match that ends at or before the index.
-                    filter = (ms, i) => ms.LastOrDefault(m => m.Index + m.Length <= i);
+                    // Backward searches take the last match whose last character is at or before
+                    // the index, as LastIndexOf does.
+                    filter = (ms, i) => ms.LastOrDefault(m => m.Index + m.Length - 1 <= i);
                 }
 
                 return (string t, int i, out LineMatch lm) =>
@@ -258,7 +261,7 @@ namespace CyveVio.Primitives
             var comparison = caseSensitive ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase;
             return (string t, int i, out LineMatch lm) =>
             {
-                // LastIndexOf searches backward from i, so the match may start at i but never
+                // LastIndexOf searches backward from i, so the match may end at i but never
                 // after it.
                 int index = next ? t.IndexOf(find, i, comparison) : t.LastIndexOf(find, i, comparison);
                 lm = new LineMatch(find, index);
@@ -273,7 +276,7 @@ namespace CyveVio.Primitives
             if(next)
             {
                 lineIndexes = Enumerable.Range(currentLine, editor.LineCount - currentLine);
-                if(wrap && currentLine > 0)
+                if(wrap)
                 {
                     // Wrap around and add the current line once more at the end
                     var firstLines = Enumerable.Range(0, currentLine);
@@ -287,9 +290,7 @@ namespace CyveVio.Primitives
                 int end = currentLine + 1;
 
                 lineIndexes = Enumerable.Range(0, end).Reverse();
-                // Wrapping is skipped when the current line is already the last one, since no
-                // lines follow it.
-                if(wrap && currentLine + 1 < editor.LineCount)
+                if(wrap)
                 {
                     // Wrap around and add the current line once more at the end
                     var lastLines = Enumerable.Range(end, editor.LineCount - end).Reverse().Concat(new[] { currentLine });

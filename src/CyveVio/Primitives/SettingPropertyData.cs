@@ -62,11 +62,8 @@ namespace CyveVio.Primitives {
         [SuppressMessage("Microsoft.Design", "CA1062:Validate arguments of public methods", MessageId = "0", Justification = "Reviewed: Assertion is correct.")]
         private void SerializedValueChanged(string oldValue) {
             var serializedValue = SerializedValue;
-            // The raw text reaches the setting before conversion. If conversion or the file check
-            // throws, the setting and serializedValue_ keep the new text while Value keeps the old
-            // one.
-            Setting.SerializedValue = serializedValue;
-
+            // The text reaches the setting only once it converts and passes the file check; if
+            // either throws, the setter puts the old text back.
             var newValue = converter_.ConvertFromInvariantString(serializedValue);
 
             var value = newValue as string;
@@ -84,6 +81,7 @@ namespace CyveVio.Primitives {
                 }
             }
 
+            Setting.SerializedValue = serializedValue;
             Value = newValue;
         }
 
@@ -110,8 +108,15 @@ namespace CyveVio.Primitives {
                 if(!EqualityComparer<string>.Default.Equals(serializedValue_, value)) {
                     var oldValue = serializedValue_;
                     serializedValue_ = value;
-                    // Runs before PropertyChanged, so if it throws, no notification is raised.
-                    SerializedValueChanged(oldValue);
+                    // Runs before PropertyChanged, so if it throws, no notification is raised and
+                    // the old text is kept.
+                    try {
+                        SerializedValueChanged(oldValue);
+                    }
+                    catch {
+                        serializedValue_ = oldValue;
+                        throw;
+                    }
                     OnPropertyChanged(SerializedValuePropertyName);
                 }
             }

@@ -207,7 +207,8 @@ namespace CyveVio.Properties
             }
 
             private void WindowClosing(object sender, EventArgs e) {
-                var windowState = window_.WindowState;
+                // A minimized window is kept as Normal, so it does not reopen minimized.
+                var windowState = window_.WindowState == WindowState.Minimized ? WindowState.Normal : window_.WindowState;
                 // RestoreBounds gives the normal-state bounds even when the window is maximized.
                 var windowBounds = window_.RestoreBounds;
 

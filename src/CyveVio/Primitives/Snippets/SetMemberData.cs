@@ -150,9 +150,9 @@ namespace CyveVio.Primitives.Snippets
             var isFlags = type.GetCustomAttribute<FlagsAttribute>().HasValue() && defaultValue is String;
             ReadOnlyCollection<String> entries;
             // The cache is keyed by type alone, so every member of the same type shares the
-            // entries built for the first one seen, including a flags list split from that first
-            // member's default. The static dictionary has no lock.
-            if ( !TypeEntries.TryGetValue( type, out entries ) )
+            // entries built for the first one seen; a flags list split from a member's own default
+            // is neither cached nor taken from the cache. The static dictionary has no lock.
+            if ( isFlags || !TypeEntries.TryGetValue( type, out entries ) )
             {
                 if ( isFlags )
                 {
@@ -172,7 +172,10 @@ namespace CyveVio.Primitives.Snippets
                 {
                     entries = Enumerable.Empty<String>().ToReadOnlyCollection();
                 }
-                TypeEntries[type] = entries;
+                if ( !isFlags )
+                {
+                    TypeEntries[type] = entries;
+                }
             }
             // The default is moved to the front of a copy, so the cached list keeps its original
             // order. If the default is not already an entry, it is inserted anyway and the list

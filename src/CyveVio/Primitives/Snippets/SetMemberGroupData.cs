@@ -145,10 +145,10 @@ namespace CyveVio.Primitives.Snippets
 		{
 			public int Compare(string x, string y)
 			{
-				// Names starting with "Default" reverse the ordinal comparison; the rule depends
-				// on which argument is x, so the order is not symmetric.
+				// Two names starting with "Default" reverse the ordinal comparison, e.g.
+				// DefaultValue comes before DefaultExpression; other pairs keep it.
 				var comparison = x.CompareTo(y);
-				bool hasDefault = x.StartsWith("Default");
+				bool hasDefault = x.StartsWith("Default") && y.StartsWith("Default");
 				return (hasDefault ? -comparison : comparison);
 			}
 
