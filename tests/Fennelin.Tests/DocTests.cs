@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 using Fennelin.Primitives;
 using Fennelin.Primitives.Members;
 using Xunit;
@@ -69,6 +72,35 @@ namespace Fennelin.Tests
             {
                 GlobalSettings.ExternalDocumentationPrefix = null;
             }
+        }
+
+        private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Static;
+
+        /// <summary>Adds the values.</summary>
+        /// <param name="values">The values to add.</param>
+        /// <param name="scale"/>
+        private static void Add(List<int> values, int scale, int offset)
+        {
+        }
+
+        /// <param name="value">The value.</param>
+        private static void Clear(int value)
+        {
+        }
+
+        [Fact]
+        public void ExistingMethodDocsAreReadFromThisAssemblysDocumentationFile()
+        {
+            var descriptions = new List<string>();
+            MethodMember.GetParameters(typeof(DocTests).GetMethod("Add", Private), (name, type, description) =>
+            {
+                descriptions.Add(name + ": " + description);
+                return null;
+            }).ToArray();
+
+            Assert.Equal(new[] { "values: The values to add.", "scale: ", "offset: " }, descriptions);
+            Assert.Equal("Adds the values.", XmlDocumentation.GetSummary(typeof(DocTests).GetMethod("Add", Private)));
+            Assert.Equal("", XmlDocumentation.GetSummary(typeof(DocTests).GetMethod("Clear", Private)));
         }
 
         [Fact]

@@ -96,9 +96,9 @@ namespace Fennelin.Tests
         {
             var writer = new StringBuilderCodeWriter();
             new BlockMember("get", "return this.count;") { WriteName = true }.Write(writer);
-            new MethodMember("OnCountChanged", "void") { Modifiers = "private static" }.Write(writer);
+            new MethodMember("OnCountChanged", "void") { Modifiers = "private static", Doc = CountDoc().AddSummary("Called when the count changes.") }.Write(writer);
 
-            Assert.Equal(WriterTests.Lines("get { return this.count; }", "static partial void OnCountChanged();"), writer.ToString());
+            Assert.Equal(WriterTests.Lines("get { return this.count; }", "/// <summary>", "/// Called when the count changes.", "/// </summary>", "static partial void OnCountChanged();"), writer.ToString());
         }
     }
 }

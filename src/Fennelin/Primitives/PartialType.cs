@@ -1010,8 +1010,9 @@ namespace Fennelin.Primitives
                     {
                         var initializer = (InitializationMember)member;
 
-                        // Instance initializers are split by whether they take a constructor
-                        // parameter. Static ones are split by whether they run at template time.
+                        // Instance ("this"-scoped) initializers are split by whether they take a
+                        // constructor parameter. The rest are split by whether they run at
+                        // template time (OnApplyTemplate-scoped) or in the static constructor.
                         var list = initializer.IsInstance
                             ? ( initializer.IsParameterValue ? initFromParam : initFromInstance )
                             : ( initializer.IsOnApplyTemplate ? initTemplate : initType );

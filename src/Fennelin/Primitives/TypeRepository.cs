@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Text;
@@ -102,7 +103,8 @@ namespace Fennelin.Primitives
         {
             if (value == null)
                 return "null";
-            var valueString = value.ToString();
+            // Numbers are written with the invariant culture, as C# literals need.
+            var valueString = Convert.ToString(value, CultureInfo.InvariantCulture);
 
             if (value is string)
                 return EscapeString((valueString));
@@ -176,9 +178,9 @@ namespace Fennelin.Primitives
 
         public static string EscapeString(string value)
         {
-            // An empty string becomes string.Empty. Other text is only quoted, so quotes or
-            // backslashes inside it are not escaped.
-            return value.Length > 0 ? '"' + value + '"' : "string.Empty";
+            // An empty string becomes string.Empty. Other text is quoted, with backslashes, quotes
+            // and line breaks inside it escaped.
+            return value.Length > 0 ? '"' + value.Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("\r", "\\r").Replace("\n", "\\n") + '"' : "string.Empty";
         }
 
         static string GetColorName(Color color)

@@ -78,8 +78,8 @@ namespace Fennelin.Primitives
         public static string GetElementValue(this XElement element)
         {
             Ensure.NotNull(element);
-            // FirstNode is dereferenced directly, so an element with no child nodes fails here.
-            // Whitespace-only nodes are dropped after trimming.
+            // An element with no child nodes has a null FirstNode, from which Enumerate yields
+            // nothing, so its value is empty. Whitespace-only nodes are dropped after trimming.
             string[] nodeValues =
                 element.FirstNode.Enumerate(n => n.NextNode).Select(n => RemoveRawReferences(n.ToString().Trim()))
                     .Where(v => v.Length > 0).ToArray();
@@ -154,8 +154,8 @@ namespace Fennelin.Primitives
             XElement xmlSummary = xmlMember.Element("summary");
 
             // Value concatenates all descendant text, so nested elements such as see references
-            // contribute only their inner text.
-            return xmlSummary.Value.Trim();
+            // contribute only their inner text. A member with no summary element gives "".
+            return xmlSummary == null ? "" : xmlSummary.Value.Trim();
         }
 
         private static char GetMemberPrefix(MemberInfo member)
@@ -216,6 +216,13 @@ namespace Fennelin.Primitives
 
                 string memberName = member.Name;
                 string arguments = "";
+
+                if (type != null && type.IsConstructedGenericType && memberName.Contains('`'))
+                {
+                    // A constructed type lists its arguments in braces, so List<int> becomes
+                    // "System.Collections.Generic.List{System.Int32}".
+                    memberName = memberName.Substring(0, memberName.IndexOf('`')) + "{" + type.GetGenericArguments().Join(",", (i, t) => GetMemberFullName(t)) + "}";
+                }
 
                 if (member is MethodBase)
                 {
@@ -307,21 +314,21 @@ namespace Fennelin.Primitives
 
         static XmlDocumentation()
         {
-            var windowsLocation = new DirectoryInfo(Environment.GetFolderPath(Environment.SpecialFolder.System));
+            string systemPath = Environment.GetFolderPath(Environment.SpecialFolder.System);
 
-            // The parent of the system folder is the Windows directory. Directory.GetDirectories
-            // throws if this framework folder does not exist.
-            string localFrameworkPath = CombinePath(windowsLocation.Parent.FullName, "Microsoft.NET", "Framework");
+            // The parent of the system folder is the Windows directory. A system without that
+            // folder, or without either framework folder, searches only the assemblies' own.
+            string localFrameworkPath = systemPath.Length > 0 ? CombinePath(new DirectoryInfo(systemPath).Parent.FullName, "Microsoft.NET", "Framework") : "";
             // Descending name order tries the highest version folder first, for example v4.0
             // before v2.0.
             IOrderedEnumerable<string> localFrameworkLocations =
-                from path in Directory.GetDirectories(localFrameworkPath)
+                from path in Directory.Exists(localFrameworkPath) ? Directory.GetDirectories(localFrameworkPath) : new string[0]
                 orderby path descending
                 select path;
 
             string referenceFrameworkPath = CombinePath(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles), "Reference Assemblies", "Microsoft", "Framework");
             IOrderedEnumerable<string> referenceFrameworkLocations =
-                from path in Directory.GetDirectories(referenceFrameworkPath)
+                from path in Directory.Exists(referenceFrameworkPath) ? Directory.GetDirectories(referenceFrameworkPath) : new string[0]
                 orderby path descending
                 select path;
 

@@ -301,7 +301,8 @@ namespace Fennelin.Primitives.Implementers
                     field.Doc = this.CreateFieldDoc();
                     field.Modifiers = this.FieldModifiers;
                     field.SpaceOutput = true;
-                    // A writable property shares one identifier field across all builds.
+                    // A writable property shares one identifier field across the Silverlight and
+                    // WPF builds; Members gives it the property's own condition.
                     field.Condition = CompilationSymbol.None;
                     field.Attributes.Add(attr);
                     yield return field;
@@ -1158,7 +1159,9 @@ namespace Fennelin.Primitives.Implementers
         {
             // Each enum value is checked against Options. A flag that is not set gives a masked
             // value matching no case, and None masks to zero, which also matches none. Any set
-            // flag without a Silverlight equivalent throws.
+            // flag without a Silverlight equivalent throws. Each local is declared once, however
+            // many flags use it.
+            var declaredLocals = new HashSet<string>();
             foreach (FrameworkPropertyMetadataOptions option in Enum.GetValues(typeof(FrameworkPropertyMetadataOptions)))
             {
                 bool parent = false;
@@ -1206,14 +1209,16 @@ namespace Fennelin.Primitives.Implementers
                         // Parent flags invalidate the visual parent, looked up through
                         // VisualTreeHelper. Prepare adds that namespace whenever a parent flag is
                         // set.
-                        writer.WriteLine("UIElement parent = VisualTreeHelper.GetParent({0}) as UIElement;", targetName);
+                        if (declaredLocals.Add("parent"))
+                            writer.WriteLine("UIElement parent = VisualTreeHelper.GetParent({0}) as UIElement;", targetName);
                         writer.WriteLine("if (!object.ReferenceEquals(parent, null))");
                     }
                     else if (this.Attached)
                     {
                         // An attached target is only a DependencyObject, so it is cast to
                         // UIElement and skipped when it is not one.
-                        writer.WriteLine("UIElement target = {0} as UIElement;", targetName);
+                        if (declaredLocals.Add("target"))
+                            writer.WriteLine("UIElement target = {0} as UIElement;", targetName);
                         writer.WriteLine("if (!object.ReferenceEquals(target, null))");
                     }
 

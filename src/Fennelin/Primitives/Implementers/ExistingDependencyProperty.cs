@@ -97,7 +97,7 @@ namespace Fennelin.Primitives.Implementers {
             SetReadOnly(existingProperty.ReadOnly);
             // A public static Get method on the owner named after the property marks it as an
             // attached property, and then no instance accessor is looked up.
-            attachedAccessor_ = ownerType.GetMethod("Get" + existingProperty.Name);
+            attachedAccessor_ = ownerType.GetMethod("Get" + existingProperty.Name, BindingFlags.Public | BindingFlags.Static);
 
             // With an external documentation prefix the docs are written through an include tag,
             // so no XML documentation is read from the owner.
@@ -190,7 +190,7 @@ namespace Fennelin.Primitives.Implementers {
         {
             // Methods on the parent type or its base types return null so that callers fall back
             // to a method group.
-            if (Parent.Type.IsAssignableFrom(method.DeclaringType))
+            if (method.DeclaringType.IsAssignableFrom(Parent.Type))
                 return null; // can reference directly using a method group
 
             string methodName = Parent.TypeRepository.GetTypeName(method.DeclaringType) + "." + method.Name;
@@ -291,10 +291,10 @@ namespace Fennelin.Primitives.Implementers {
             {
                 doc.InheritFrom = "P:" + ownerDocTypeName_ + "." + AccessorName;
             }
-            else
+            else if (accessorDoc_ != null)
             {
-                // This branch runs only when the accessor docs were loaded in the constructor,
-                // that is, with no external prefix and a non-attached property.
+                // The accessor docs are loaded in the constructor only with no external prefix
+                // and a non-attached property.
                 doc.AddDocElements(accessorDoc_.Elements());
             }
             return doc;

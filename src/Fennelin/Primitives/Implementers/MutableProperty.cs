@@ -50,12 +50,12 @@ namespace Fennelin.Primitives.Implementers
 
                 if (ImplementINotifyPropertyChanged)
                 {
-                    // Unconditional implementers contribute no symbol; if any are conditional, the
-                    // call is wrapped in an #if over the OR of their symbols, e.g. "#if A || B".
+                    // An unconditional implementer makes the call unconditional; otherwise the call
+                    // is wrapped in an #if over the OR of their symbols, e.g. "#if A || B".
                     IEnumerable<string> symbols = conditionalINotifyPropertyChanged_.Where(c => !c.IsUnconditional).Select(c => c.ConditionalSymbol);
                     string condition = Util.Join(symbols, " || ");
 
-                    bool hasCondition = !string.IsNullOrEmpty(condition);
+                    bool hasCondition = !string.IsNullOrEmpty(condition) && !conditionalINotifyPropertyChanged_.Any(c => c.IsUnconditional);
                     string onPropertyChanged = string.Format("this.OnPropertyChanged({0}{1});", AccessorName, PropertyNameConstants.PropertyNameSuffix);
 
                     // Both branches end the pending Write line: the unindented #if line or the

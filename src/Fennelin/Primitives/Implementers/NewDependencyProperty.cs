@@ -88,7 +88,7 @@ namespace Fennelin.Primitives.Implementers
                         DependentInitializer = !IsReadOnly ? null : new InitializationMember(FieldName, DependencyPropertyKeyFieldName)
                         {
                             MemberScope = memberScope,
-                            Condition = CompilationSymbol.Silverlight
+                            Condition = CompilationSymbol.Silverlight.Append(Condition)
                         }
                     };
                 }

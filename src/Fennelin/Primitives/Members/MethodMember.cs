@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
 using System.Xml.Linq;
@@ -63,21 +64,21 @@ namespace Fennelin.Primitives.Members
             try
             {
                 var docMember = XmlDocumentation.GetDocMember(existingMethod);
-                // When the XML docs are read, this dictionary replaces the default one, so a
-                // parameter absent from the param elements makes documentation[name] throw.
+                // When the XML docs are read, this dictionary replaces the default one; a
+                // parameter absent from the param elements gets empty documentation below.
                 documentation = docMember.Elements("param").ToDictionary(
                     paramDoc => paramDoc.Attribute("name").Value, paramdDoc => paramdDoc.GetElementValue());
 
             }
             catch (Exception ex)
             {
-                string.Format("Could not get documentation for existing method {0}:{1}{2}", existingMethod,
+                Trace.TraceWarning("Could not get documentation for existing method {0}:{1}{2}", existingMethod,
                     Environment.NewLine, ex);
             }
             foreach (var p in existingParameters)
             {
                 var name = p.Name;
-                yield return createParameter(name, p.ParameterType, documentation[name]);
+                yield return createParameter(name, p.ParameterType, documentation.ContainsKey(name) ? documentation[name] : "");
             }
         }
 
@@ -119,7 +120,8 @@ namespace Fennelin.Primitives.Members
         protected override void OnDocChanged()
         {
             base.OnDocChanged();
-            if (Doc != null)
+            // A partial method has no body and so no guards.
+            if (Doc != null && Body != null)
                 Doc.AddExceptions(Body.Guards);
         }
 
