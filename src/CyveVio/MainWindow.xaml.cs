@@ -222,7 +222,7 @@ namespace CyveVio
 				if(searchWindow_ == null)
 				{
 					searchWindow_ = new SearchWindow(this);
-					searchWindow_.SearchDataChanged += (param0, param1) => Search(null);
+					searchWindow_.SearchDataChanged += (sender, e) => Search(null);
 				}
 
 				return searchWindow_;

@@ -39,7 +39,7 @@ namespace CyveVio
       FileItems.SortDescriptions.Add(new SortDescription("SearchString", ListSortDirection.Ascending));
       // Runs after layout so that a first load with nothing selected selects every project and
       // applies the initial filter.
-      Loaded += (param0, param1) => { UpdateProjectSelection(); OnSearchDelayTick(this, EventArgs.Empty); };
+      Loaded += (sender, e) => { UpdateProjectSelection(); OnSearchDelayTick(this, EventArgs.Empty); };
     }
 
     #endregion

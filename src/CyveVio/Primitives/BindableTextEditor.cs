@@ -37,14 +37,13 @@ namespace CyveVio.Primitives
 		/// </summary>
 		private static void BindableTextChangedShim(DependencyObject d, DependencyPropertyChangedEventArgs e)
 		{
-			var fennelin = (BindableTextEditor)d;
-			fennelin.OnBindableTextChanged();
+			var editor = (BindableTextEditor)d;
+			editor.OnBindableTextChanged();
 		}
 
 		public BindableTextEditor()
-			: base()
 		{
-			SyntaxHighlighting = CyveVio.Primitives.BindableTextEditor.FennelinHighlighting;
+			SyntaxHighlighting = FennelinHighlighting;
 
 			var options = Options;
 			options.AllowScrollBelowDocument = true;

@@ -22,7 +22,7 @@ namespace CyveVio.Primitives
 		public object GetConvertedValue(object value)
 		{
 			// A null value has no runtime type, so it is treated as object.
-			var type = value.GetValueOrDefault(v => (Type)v.GetType(), typeof(object));
+			var type = value.GetValueOrDefault(v => v.GetType(), typeof(object));
 			return Convert(type, Value, ref convertedValue_);
 		}
 

@@ -124,10 +124,10 @@ namespace CyveVio.Primitives
             e.GuardParam("e").NotNull();
             // Reads the handler once so a handler removed on another thread cannot leave a null
             // between the check and the call.
-            PropertyChangedEventHandler e1 = Interlocked.CompareExchange(ref _privateBackingFieldForEvent_PropertyChanged, null, null);
-            if (!ReferenceEquals(e1, null))
+            PropertyChangedEventHandler handler = Interlocked.CompareExchange(ref _privateBackingFieldForEvent_PropertyChanged, null, null);
+            if (!ReferenceEquals(handler, null))
             {
-                e1.Invoke(this, e);
+                handler.Invoke(this, e);
             }
         }
         

@@ -36,26 +36,20 @@ namespace CyveVio.Primitives
 		private void InitializeInstance()
 		{
 			// Each template gets this project as parent and the project folder as its root.
-			IEnumerable<FileData> files = Enumerable.Select<string, FileData>(Ex.GetFiles(this.ProjectDirectory, "*.tt"), delegate(string path)
-			{
-				return new FileData(path, this.ProjectDirectory, this);
-			});
-			Ex.AddRange<FileData>(this.TemplateFiles, files);
+			IEnumerable<FileData> files = ProjectDirectory.GetFiles("*.tt").Select(path => new FileData(path, ProjectDirectory, this));
+			TemplateFiles.AddRange(files);
 		}
 
 		public string GetBinDirectory()
 		{
-			return ProjectData.GetBinDirectory(this.FilePath, this.ProjectDirectory);
+			return GetBinDirectory(FilePath, ProjectDirectory);
 		}
 
 		public IEnumerable<FileData> FennelinFiles
 		{
 			get
 			{
-				return Enumerable.Where<FileData>(this.TemplateFiles, delegate(FileData @file)
-				{
-					return @file.IsFennelinFile;
-				});
+				return TemplateFiles.Where(file => file.IsFennelinFile);
 			}
 		}
 
@@ -79,12 +73,12 @@ namespace CyveVio.Primitives
 				from propertyGroup in xDocument.Root.Elements(name)
 				let binElement = propertyGroup.Element(outputPathElementName)
 				let condition = propertyGroup.Attribute("Condition")
-				where Ex.HasValue<XElement>(binElement) && Ex.HasValue<XAttribute>(condition) && (condition.Value.Contains("Debug") || condition.Value.Contains("Release"))
+				where binElement.HasValue() && condition.HasValue() && (condition.Value.Contains("Debug") || condition.Value.Contains("Release"))
 				select Path.GetFullPath(Path.Combine(rootDirectory, binElement.Value));
 			// Prefers the existing output folder whose newest top-level .dll was written most
 			// recently; if none of the folders exists, falls back to the first listed one. First
 			// throws when no PropertyGroup matched.
-			return Enumerable.FirstOrDefault<string>(Enumerable.OrderByDescending<string, long>(Enumerable.Where<string>(binDirectories, Directory.Exists), GetDirectoryLastWriteTime)) ?? Enumerable.First<string>(binDirectories);
+			return binDirectories.Where(Directory.Exists).OrderByDescending(GetDirectoryLastWriteTime).FirstOrDefault() ?? binDirectories.First();
 		}
 
 		private static long GetDirectoryLastWriteTime(string directory)
@@ -92,12 +86,9 @@ namespace CyveVio.Primitives
 			string[] files = Directory.GetFiles(directory, "*.dll", SearchOption.TopDirectoryOnly);
 			// A folder with no .dll files sorts as oldest but still ranks among existing folders.
 			if (files.Length <= 0) {
-				return (long)0;
+				return 0;
 			}
-			return Enumerable.Max<DateTime>(Enumerable.Select<string, DateTime>((IEnumerable<string>)files, File.GetLastWriteTime), delegate(DateTime time)
-			{
-				return time.Ticks;
-			});
+			return files.Select(File.GetLastWriteTime).Max(time => time.Ticks);
 		}
 
 		public ProjectData(string path, string rootDirectory, FileData parent) : base(path, rootDirectory, parent)

@@ -96,7 +96,7 @@ namespace CyveVio.Primitives {
             InitializeInstance();
         }
 
-        public System.Configuration.SettingsPropertyValue Setting {
+        public SettingsPropertyValue Setting {
             get; private set;
         }
 

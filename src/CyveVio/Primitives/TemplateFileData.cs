@@ -88,10 +88,10 @@ namespace CyveVio.Primitives
         protected virtual void OnPropertyChanged(PropertyChangedEventArgs e)
         {
             e.GuardParam("e").NotNull();
-            PropertyChangedEventHandler e1 = Interlocked.CompareExchange(ref _privateBackingFieldForEvent_PropertyChanged, null, null);
-            if (!ReferenceEquals(e1, null))
+            PropertyChangedEventHandler handler = Interlocked.CompareExchange(ref _privateBackingFieldForEvent_PropertyChanged, null, null);
+            if (!ReferenceEquals(handler, null))
             {
-                e1.Invoke(this, e);
+                handler.Invoke(this, e);
             }
         }
 

@@ -35,9 +35,9 @@ namespace CyveVio.Primitives.Snippets
 			{
 				if (!EqualityComparer<int>.Default.Equals(_privateBackingFieldForProperty_SelectedMemberIndex, value))
 				{
-					int _previous = _privateBackingFieldForProperty_SelectedMemberIndex;
+					int oldValue = _privateBackingFieldForProperty_SelectedMemberIndex;
 					_privateBackingFieldForProperty_SelectedMemberIndex = value;
-					SelectedMemberIndexChanged(_previous);
+					SelectedMemberIndexChanged(oldValue);
 					OnPropertyChanged(SelectedMemberIndexPropertyName);
 				}
 			}
@@ -69,7 +69,7 @@ namespace CyveVio.Primitives.Snippets
 		{
 			e.GuardParam("e").NotNull();
 			var propertyChangedEvent = _privateBackingFieldForEvent_PropertyChanged;
-			if (!System.Object.ReferenceEquals(propertyChangedEvent, null))
+			if (!ReferenceEquals(propertyChangedEvent, null))
 			{
 				propertyChangedEvent.Invoke(this, e);
 			}
