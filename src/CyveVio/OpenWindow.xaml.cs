@@ -140,7 +140,7 @@ namespace CyveVio
       string[] projectPaths = selectedProject.ProjectDirectory.GetFiles("*.csproj", SearchOption.TopDirectoryOnly).Where(path => Path.GetFileName(path).Replace(".SL", "").OrdinalEqual(selectedProject.Name)).OrderBy(path => path.Length).ToArray();
       string parentDirectory = Path.GetDirectoryName(templateRelativePath);
       string solutionDirectory = openData_.SolutionDirectory;
-      string tFileRelativePath = FindRelativePath(solutionDirectory, "Fennelin.tt", parentDirectory);
+      string fennelinFileRelativePath = FindRelativePath(solutionDirectory, "Fennelin.tt", parentDirectory);
       string includesFileRelativePath = FindRelativePath(solutionDirectory, "Includes.tt", parentDirectory);
       string message =
         "Do you want to create this new Fennelin file?" + Environment.NewLine + Environment.NewLine +
@@ -149,7 +149,7 @@ namespace CyveVio
         "Directory" + (Directory.Exists(parentDirectory) ? "" : " (NEW)") + ":" + Environment.NewLine +
         "\u00A0\u00A0" + parentDirectory + Environment.NewLine + Environment.NewLine +
         "References:" + Environment.NewLine +
-        "  " + ListPaths(new[] { tFileRelativePath, includesFileRelativePath, }) + Environment.NewLine + Environment.NewLine +
+        "  " + ListPaths(new[] { fennelinFileRelativePath, includesFileRelativePath, }) + Environment.NewLine + Environment.NewLine +
         "Projects:" + Environment.NewLine +
         "  " + ListPaths(projectPaths);
       MessageBoxResult result = MessageBox.Show(message, "Confirm File Creation", MessageBoxButton.YesNo, MessageBoxImage.Question);
@@ -174,7 +174,7 @@ namespace CyveVio
                 };
         // Requires exactly one RootNamespace across all PropertyGroups, because Single() throws on
         // none or on several.
-        string nameSpace_ = projectsToUpdate[0].Root.Elements(n.PropertyGroup).SelectMany(e => e.Elements(n.RootNamespace)).Single().Value;
+        string rootNamespace = projectsToUpdate[0].Root.Elements(n.PropertyGroup).SelectMany(e => e.Elements(n.RootNamespace)).Single().Value;
         Func<string, string> relativeToSelectedProject =
           path => GetRelativePath(selectedProject.ProjectDirectory, path).TrimStart('.', Path.DirectorySeparatorChar);
         string parentFileRelativePath = relativeToSelectedProject(visibleParentRelativePath);
@@ -183,7 +183,7 @@ namespace CyveVio
         // example, "Controls\Grid\X.cs" with root "App" gives "App.Controls.Grid".
         string parentFileNamespace =
           namespaceParts.Where(s => s.Length > 0)
-            .Aggregate(nameSpace_, (l, r) => l + "." + r);
+            .Aggregate(rootNamespace, (l, r) => l + "." + r);
         bool success = true;
         FileData templateFile = null;
         var createdFiles = new List<string>();
@@ -206,7 +206,7 @@ namespace CyveVio
           var fileContents = new FileContents(fileData);
           // The format arguments are {0} Fennelin.tt, {1} Includes.tt, {2} the class name and {3}
           // the namespace. The hidden file's empty template ignores all of them.
-          fileContents.Content = string.Format(file.Template, tFileRelativePath, includesFileRelativePath, Path.GetFileNameWithoutExtension(visibleParentRelativePath), parentFileNamespace);
+          fileContents.Content = string.Format(file.Template, fennelinFileRelativePath, includesFileRelativePath, Path.GetFileNameWithoutExtension(visibleParentRelativePath), parentFileNamespace);
           // The first failure stops further writes, and the files created so far are deleted after
           // the project loop.
           success = fileContents.Save() && (addToSourceControl || filePath.CallSourceControlTool(Ex.SourceControlAction.Add));
@@ -238,25 +238,25 @@ namespace CyveVio
             itemGroup.Add(existingElement);
           }
 
-          XElement parentPath;
+          XElement parentElement;
           if (isSL)
-            parentPath = existingElement;
+            parentElement = existingElement;
           else
           {
             // The template item is inserted right after its partial and marked DependentUpon it.
             // The generated output then nests under the template through LastGenOutput.
-            parentPath = new XElement(n.None,
-                                      new XAttribute(n.Include, relativeToSelectedProject(templateRelativePath)),
-                                      new XElement(n.Generator, "TextTemplatingFileGenerator"),
-                                      new XElement(n.LastGenOutput, Path.GetFileName(hiddenParentRelativePath)),
-                                      new XElement(n.DependentUpon, Path.GetFileName(parentFileRelativePath)));
-            existingElement.AddAfterSelf(parentPath);
+            parentElement = new XElement(n.None,
+                                         new XAttribute(n.Include, relativeToSelectedProject(templateRelativePath)),
+                                         new XElement(n.Generator, "TextTemplatingFileGenerator"),
+                                         new XElement(n.LastGenOutput, Path.GetFileName(hiddenParentRelativePath)),
+                                         new XElement(n.DependentUpon, Path.GetFileName(parentFileRelativePath)));
+            existingElement.AddAfterSelf(parentElement);
           }
 
-          var templatePath = new XElement(n.Compile,
-                                          new XAttribute(n.Include, relativeToSelectedProject(hiddenParentRelativePath)),
-                                          new XElement(n.DependentUpon, Path.GetFileName(parentPath.Attribute(n.Include).Value)));
-          parentPath.AddAfterSelf(templatePath);
+          var generatedElement = new XElement(n.Compile,
+                                              new XAttribute(n.Include, relativeToSelectedProject(hiddenParentRelativePath)),
+                                              new XElement(n.DependentUpon, Path.GetFileName(parentElement.Attribute(n.Include).Value)));
+          parentElement.AddAfterSelf(generatedElement);
 
           var projectFile = new FileData(projectPath, selectedProject.RootDirectory, null);
           // The declaration is written by hand because XDocument.ToString omits it. The document
@@ -326,8 +326,8 @@ namespace {3}
       // ".".
       int greaterParentsCount = sourceDirectories.Length - lastOverlappingDirectory - 1;
       string greaterParents = (greaterParentsCount == 0 ? "." : Fennelin.Primitives.Util.Join(Enumerable.Repeat("..", greaterParentsCount), separator));
-      int lesserFilePath = lastOverlappingDirectory + 1;
-      string lesserFileName = Fennelin.Primitives.Util.Join(Enumerable.Skip(pathDirectories, lesserFilePath), separator);
+      int firstDifferingDirectory = lastOverlappingDirectory + 1;
+      string lesserFileName = Fennelin.Primitives.Util.Join(pathDirectories.Skip(firstDifferingDirectory), separator);
       string relativeFilePath = Path.Combine(greaterParents, lesserFileName);
       return relativeFilePath;
     }

@@ -197,7 +197,7 @@ namespace CyveVio.Primitives {
                     Content = lines.Aggregate(
                         new StringBuilder(),
                         (sb, line) => sb.Append(FormatLine(line, fullFormat, ref lastTokenLine)).Append(Environment.NewLine),
-                        sb => sb.Replace("\t", "    ").ToString()
+                        sb => sb.Replace("\t", Ex.TabString).ToString()
                     );
                 }
                 else {

@@ -68,11 +68,11 @@ namespace CyveVio.Primitives
                     var lines = Enumerable.Range(line, lineEnd - line + 1).Select(i => textbox.GetLineText(i)).ToArray();
                     textbox.SelectionStart = lineStart;
                     textbox.SelectionLength = lines.Sum(l => l.Length);
-                    var f = modifiers == ModifierKeys.None ? (Func<StringBuilder, string, StringBuilder>)((sb, l) => sb.Append(Ex.TabString).Append(l)) :
-                            modifiers == ModifierKeys.Shift ? (Func<StringBuilder, string, StringBuilder>)((sb, l) => sb.Append(l.Substring(CalculateRemovedWhitespace(l, 0)))) :
-                            null;
-                    if(f.HasValue())
-                        textbox.SelectedText = lines.Aggregate(new StringBuilder(), f, sb => sb.ToString());
+                    var changeIndent = modifiers == ModifierKeys.None ? (Func<StringBuilder, string, StringBuilder>)((sb, l) => sb.Append(Ex.TabString).Append(l)) :
+                                       modifiers == ModifierKeys.Shift ? (Func<StringBuilder, string, StringBuilder>)((sb, l) => sb.Append(l.Substring(CalculateRemovedWhitespace(l, 0)))) :
+                                       null;
+                    if(changeIndent.HasValue())
+                        textbox.SelectedText = lines.Aggregate(new StringBuilder(), changeIndent, sb => sb.ToString());
                 }
 
                 // Tab is always consumed here, even when nothing changes, so focus never moves to

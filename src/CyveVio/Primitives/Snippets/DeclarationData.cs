@@ -87,7 +87,7 @@ namespace CyveVio.Primitives.Snippets
 					group.AppendTo(sb);
 				}
 
-				sb.Length -= Environment.NewLine.Length;
+				sb.Length -= Ex.NewLineLength;
 			}
 
 			return sb.AppendLine(" )").ToString();
