@@ -308,8 +308,7 @@ namespace CyveVio
 				return false;
 			}
 
-			var success = templateData_.Save(forceTransform);
-			return success;
+			return templateData_.Save(forceTransform);
 		}
 
 		private void OpenExecuted(Object sender, ExecutedRoutedEventArgs e)

@@ -328,8 +328,7 @@ namespace {3}
       string greaterParents = (greaterParentsCount == 0 ? "." : Fennelin.Primitives.Util.Join(Enumerable.Repeat("..", greaterParentsCount), separator));
       int firstDifferingDirectory = lastOverlappingDirectory + 1;
       string lesserFileName = Fennelin.Primitives.Util.Join(pathDirectories.Skip(firstDifferingDirectory), separator);
-      string relativeFilePath = Path.Combine(greaterParents, lesserFileName);
-      return relativeFilePath;
+      return Path.Combine(greaterParents, lesserFileName);
     }
 
     private static string FindRelativePath(string rootDirectory, string fileName, string compareDirectory)
@@ -343,15 +342,13 @@ namespace {3}
       path = path ?? rootDirectory.GetFiles(fileName).FirstOrDefault();
       // When nothing is found, the returned text is a message rather than a path. It is still
       // shown in the confirmation and written into the include directives.
-      string relativePath = path.HasValue() ? GetRelativePath(compareDirectory, path) : "Could not find reference " + fileName;
-      return relativePath;
+      return path.HasValue() ? GetRelativePath(compareDirectory, path) : "Could not find reference " + fileName;
     }
 
     private static string ListPaths(IEnumerable<string> paths)
     {
       IEnumerable<string> fileNames = paths.Select(path => Path.IsPathRooted(path) ? Path.GetFileName(path) : path);
-      string fileList = String.Join(Environment.NewLine + "  ", fileNames);
-      return fileList;
+      return String.Join(Environment.NewLine + "  ", fileNames);
     }
 
     private void BrowseExecuted(object sender, ExecutedRoutedEventArgs e)
@@ -466,8 +463,7 @@ namespace {3}
 
       // The path is resolved against each selected project in turn, and the first non-empty result
       // is used.
-      string filePath = SelectedProjects.Select(project => GetFilePath(project.ProjectDirectory, searchBox_.Text)).FirstOrDefault(file => !String.IsNullOrEmpty(file));
-      return filePath;
+      return SelectedProjects.Select(project => GetFilePath(project.ProjectDirectory, searchBox_.Text)).FirstOrDefault(file => !String.IsNullOrEmpty(file));
     }
 
     private static string GetFilePath(string solutionDirectory, string text)
@@ -488,8 +484,7 @@ namespace {3}
 
         string relativeFilePath = Path.Combine(directory, fileName);
         string filePath = Path.Combine(solutionDirectory, relativeFilePath);
-        string cleanFilePath = Path.GetFullPath(filePath);
-        return cleanFilePath;
+        return Path.GetFullPath(filePath);
       }
       catch (NullReferenceException)
       {

@@ -66,8 +66,7 @@ namespace CyveVio.Primitives
 		public String GetLineText(Int32 lineIndex)
 		{
 			var line = Document.Lines[lineIndex];
-			var text = Document.GetText(line);
-			return text;
+			return Document.GetText(line);
 		}
 
 		public Int32 GetCharacterIndexFromLineIndex(Int32 lineIndex)
@@ -151,8 +150,7 @@ namespace CyveVio.Primitives
 			using(var reader = new XmlTextReader(stream))
 			{
 				var xshd = HighlightingLoader.LoadXshd(reader);
-				var highlighting = HighlightingLoader.Load(xshd, null);
-				return highlighting;
+				return HighlightingLoader.Load(xshd, null);
 			}
 		}
 

@@ -337,8 +337,7 @@ namespace CyveVio.Primitives {
 
         private static string GetCaptureValue(Match match, int group) {
             // Uses the first capture only. Group 0 is the whole match.
-            var value = match.Groups[group].Captures[0].Value;
-            return value;
+            return match.Groups[group].Captures[0].Value;
         }
 
         private static KeyValuePair<Regex, MatchEvaluator> CreateFormatter(Regex regex, MatchEvaluator formatter) {

@@ -10,9 +10,7 @@ namespace CyveVio.Primitives
             string extension = (string)value;
             // A null or empty extension still yields a path, such as "Images/.png"; the value must
             // be a string or the cast throws.
-            string result = "Images/" + extension + ".png";
-
-            return result;
+            return "Images/" + extension + ".png";
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)

@@ -44,8 +44,7 @@ namespace CyveVio.Primitives {
                 Setting.PropertyValue = value;
                 OnPropertyChanged("Value");
 
-                var newIsDirty = !Equals(value, originalValue_);
-                IsDirty = newIsDirty;
+                IsDirty = !Equals(value, originalValue_);
             }
         }
 
@@ -70,10 +69,9 @@ namespace CyveVio.Primitives {
             // String settings whose names end in "Path" must name an existing file.
             if(value.HasValue() && Name.EndsWith("Path") && !File.Exists(value)) {
                 if(value.StartsWith("\"") || value.EndsWith("\"")) {
-                    var temp = value.TrimStart('"');
                     // Re-enters the setter with the quotes removed, which runs this check again
                     // and sets Value, e.g. "\"C:\tools\tf.exe\"" becomes "C:\tools\tf.exe".
-                    SerializedValue = temp.TrimEnd('"');
+                    SerializedValue = value.TrimStart('"').TrimEnd('"');
                     return;
                 }
                 else {

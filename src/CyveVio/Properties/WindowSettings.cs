@@ -59,16 +59,14 @@ namespace CyveVio.Properties
             {
                 var windowSettings = (WindowSettings)value;
 
-                var result = windowSettings.ToString();
-                return result;
+                return windowSettings.ToString();
             }
 
             public override object ConvertFrom(ITypeDescriptorContext context, System.Globalization.CultureInfo culture, object value)
             {
                 var source = (string)value;
 
-                var result = Parse(source);
-                return result;
+                return Parse(source);
             }
         }
 
@@ -85,8 +83,7 @@ namespace CyveVio.Properties
         {
             element.GuardParam("element").NotNull();
 
-            var result = (string)element.GetValue(SettingNameProperty);
-            return result;
+            return (string)element.GetValue(SettingNameProperty);
         }
 
         public static void SetSettingName(Window element, string value)
@@ -133,8 +130,7 @@ namespace CyveVio.Properties
         public override string ToString()
         {
             // The output must round-trip through Parse, which splits at the first space.
-            var result = Ex.With("{0} {1}", WindowState, WindowBounds);
-            return result;
+            return Ex.With("{0} {1}", WindowState, WindowBounds);
         }
 
         public void Apply(Window window)
@@ -181,8 +177,7 @@ namespace CyveVio.Properties
 
             private WindowSettings WindowSettings {
                 get {
-                    var result = (WindowSettings)Settings.Default[settingName_];
-                    return result;
+                    return (WindowSettings)Settings.Default[settingName_];
                 }
                 set {
                     Settings.Default[settingName_] = value;
@@ -201,9 +196,7 @@ namespace CyveVio.Properties
             }
 
             private void WindowInitialized(object sender, EventArgs e) {
-                var windowSettings = WindowSettings;
-
-                windowSettings.Apply(window_);
+                WindowSettings.Apply(window_);
             }
 
             private void WindowClosing(object sender, EventArgs e) {

@@ -138,8 +138,7 @@ namespace CyveVio.Primitives.Snippets
         /// </summary>
         static Boolean IsFixedType( Type type )
         {
-            var r = type.IsEnum || type == typeof( Boolean );
-            return r;
+            return type.IsEnum || type == typeof( Boolean );
         }
 
         static ReadOnlyCollection<String> GetEntries( Type type, MethodInfo declaringMethod )
