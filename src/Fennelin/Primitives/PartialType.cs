@@ -119,8 +119,8 @@ namespace Fennelin.Primitives
             {
                 // DeclareMembers ends up true only when the base is exactly Freezable. For deeper
                 // Freezable descendants it is false.
-                bool declare = BaseType != typeof(Freezable);
-                Implementers.Add( new FreezableImplementer( this ) { DeclareMembers = !declare } );
+                bool inheritsMembers = BaseType != typeof(Freezable);
+                Implementers.Add( new FreezableImplementer( this ) { DeclareMembers = !inheritsMembers } );
             }
         }
 
@@ -376,8 +376,8 @@ namespace Fennelin.Primitives
         {
             // A null callback stays null instead of becoming a no-op lambda, so AddImplementer
             // skips configuration entirely.
-            Action<ExistingDependencyProperty<T>> configureX = configure == null ? default(Action<ExistingDependencyProperty<T>>) : p => configure( p );
-            return AddDependencyProperty( existingProperty, configureX );
+            Action<ExistingDependencyProperty<T>> typedConfigure = configure == null ? default(Action<ExistingDependencyProperty<T>>) : p => configure( p );
+            return AddDependencyProperty( existingProperty, typedConfigure );
         }
 
 
@@ -621,7 +621,7 @@ namespace Fennelin.Primitives
 
 
         /// <summary>
-        /// The source base class specified in the contrstructor.
+        /// The source base class specified in the constructor.
         /// </summary>
         /// <remarks>
         /// If the constructor given to <see cref="PartialType"/> was an existing class, this is usually the same as <see cref="Type"/>.<see cref="Type.BaseType">BaseType</see>.
@@ -1023,9 +1023,9 @@ namespace Fennelin.Primitives
                         Lists[ (int)id ].Add( member );
                 }
 
-                // The name "accessors" refers to the Initializer bucket. Generated constructors
-                // and methods land there, so they are written after fields and before accessors.
-                var accessors = Lists[ (int)MemberId.Initializer ];
+                // Generated constructors and methods go into the Initializer bucket, so they are
+                // written after fields and before accessors.
+                var generatedMethods = Lists[ (int)MemberId.Initializer ];
                 {
                     var additionalMembers = new List<Member>();
 
@@ -1033,9 +1033,9 @@ namespace Fennelin.Primitives
                     // InitializeType, which runs after the initializers.
                     if ( initType.Any() )
                     {
-                        const string staticContructorName = ".cctor";
+                        const string staticConstructorName = ".cctor";
 
-                        var staticConstructorBlock = new BlockMember( staticContructorName, w =>
+                        var staticConstructorBlock = new BlockMember( staticConstructorName, w =>
                         {
                             Member.WriteMembers( w, initType );
                             w.WriteLine();
@@ -1055,7 +1055,7 @@ namespace Fennelin.Primitives
                         if ( Parent.Type.IsClass )
                             staticConstructor.Attributes.Add( AttributeMember.SuppressMessage( "Microsoft.Performance", "CA1810:InitializeReferenceTypeStaticFieldsInline", "AUTOGEN: Initializes static members." ) );
 
-                        accessors.Add( staticConstructor );
+                        generatedMethods.Add( staticConstructor );
 
                         // Declared without a body, so the other part of the partial type may
                         // implement it.
@@ -1146,7 +1146,7 @@ namespace Fennelin.Primitives
                             // it. It stays null when no full constructor is created.
                             fullConstructorDoc = constructor.Doc;
 
-                            accessors.Add( constructor );
+                            generatedMethods.Add( constructor );
 
                             additionalMembers.Add( new MethodMember( "InitializeInstance", "void" ) );
                         }
@@ -1156,14 +1156,14 @@ namespace Fennelin.Primitives
                             // The from-values constructor passes its own parameters plus the
                             // default values of the other instance initializers through to ":
                             // this(...)".
-                            var intializersForFromValuesConstructor = FilterInitializers( initFromInstance, initOnlyFromValue );
+                            var initializersForFromValuesConstructor = FilterInitializers( initFromInstance, initOnlyFromValue );
                             string baseArguments = Util.Join( baseParameters, ", ", ( i, baseParam ) => baseParam.Name );
-                            string initializerArguments = Util.Join( inconsequentialInitializers.Concat( intializersForFromValuesConstructor ), ", ", ( i, init ) => init.Value );
+                            string initializerArguments = Util.Join( inconsequentialInitializers.Concat( initializersForFromValuesConstructor ), ", ", ( i, init ) => init.Value );
                             // The comma is added only when both parts are non-empty. For example,
                             // base "a" and initializers "b, c" give "a, b, c".
-                            string fromValuesarguments = baseArguments + ( baseArguments.Length > 0 && initializerArguments.Length > 0 ? ", " : "" ) + initializerArguments;
+                            string fromValuesArguments = baseArguments + ( baseArguments.Length > 0 && initializerArguments.Length > 0 ? ", " : "" ) + initializerArguments;
 
-                            string fromValuesConstructorName = "    : this(" + fromValuesarguments + ")";
+                            string fromValuesConstructorName = "    : this(" + fromValuesArguments + ")";
 
                             var fromValuesBlock = new BlockMember( fromValuesConstructorName, "" );
                             fromValuesBlock.WriteName = true;
@@ -1178,7 +1178,7 @@ namespace Fennelin.Primitives
                             // full constructor was created.
                             fromValuesConstructor.DocDependencies.Add( fullConstructorDoc );
 
-                            accessors.Add( fromValuesConstructor );
+                            generatedMethods.Add( fromValuesConstructor );
                         }
                     }
 
@@ -1207,7 +1207,7 @@ namespace Fennelin.Primitives
                         var onApplyTemplateMethod = new MethodMember( "OnApplyTemplate", "void", onApplyTemplateBlock );
                         onApplyTemplateMethod.Doc = new Doc( Parent.DocTypeName, Parent.TypeName, Parent.DocTypeName ) { InheritFrom = "System.Windows.FrameworkElement.OnApplyTemplate" };
                         onApplyTemplateMethod.Modifiers = "public override";
-                        accessors.Add( onApplyTemplateMethod );
+                        generatedMethods.Add( onApplyTemplateMethod );
 
                         var additionalMethod = new MethodMember( "InitializeTemplateParts", "void" );
                         additionalMembers.Add( additionalMethod );
@@ -1215,7 +1215,7 @@ namespace Fennelin.Primitives
 
                     // Hook declarations are added after every constructor and override in this
                     // bucket, so they are written last.
-                    accessors.AddRange( additionalMembers );
+                    generatedMethods.AddRange( additionalMembers );
                 }
             }
 

@@ -261,13 +261,13 @@ namespace Fennelin.Primitives
             // resumes after the last hit, but Replace may shorten the string in the meantime.
             for (int refIx = value.IndexOf(" cref=\""); refIx > 0; refIx = value.IndexOf(" cref=\"", refIx + 1))
             {
-                int depIx = refIx + (" cref=\"").Length + 1;
+                int colonIx = refIx + (" cref=\"").Length + 1;
                 // Checks for a one-letter prefix such as "T:" right after the opening quote. When
                 // one is found, every occurrence of that quote-prefix pair is stripped from the
                 // whole string.
-                if (value[depIx] == ':')
+                if (value[colonIx] == ':')
                 {
-                    string oldValue = String.Format("\"{0}:", value[depIx - 1]);
+                    string oldValue = String.Format("\"{0}:", value[colonIx - 1]);
                     value = value.Replace(oldValue, "\"");
                 }
             }

@@ -354,12 +354,12 @@ namespace Fennelin.Primitives.Implementers
                     if (this.IsSilverlightRevertingValueFieldRequired)
                     {
                         string boolTypeName = this.Parent.TypeRepository.GetTypeName(typeof(bool));
-                        var isChangedField = new FieldMember(this.SilverlightRevertingValueFieldName, boolTypeName)
+                        var revertingValueField = new FieldMember(this.SilverlightRevertingValueFieldName, boolTypeName)
                         {
                             Condition = CompilationSymbol.Silverlight,
                         };
 
-                        member.Helpers.Add(isChangedField);
+                        member.Helpers.Add(revertingValueField);
                     }
                 }
 
@@ -589,16 +589,15 @@ namespace Fennelin.Primitives.Implementers
             string tag = Doc.GetDocTypeName(this.Parent.TypeFullName);
 
             Doc fieldDoc = this.CreateDoc(this.FieldName)
-                .AddSummary("Identifies the <see cref='P:{0}.{1}'/> {2} property.", tag, this.AccessorName, property);
-
-            Doc accessorDoc = fieldDoc.AddReturns("The identifier for the <see cref='P:{0}.{1}'/> {2} property.", tag, this.AccessorName, property);
+                .AddSummary("Identifies the <see cref='P:{0}.{1}'/> {2} property.", tag, this.AccessorName, property)
+                .AddReturns("The identifier for the <see cref='P:{0}.{1}'/> {2} property.", tag, this.AccessorName, property);
 
             if (this.Attached && this.Description == null)
             {
-                accessorDoc.UseIncludeTag().UseDocMembers(onlyDocMembers: false);
+                fieldDoc.UseIncludeTag().UseDocMembers(onlyDocMembers: false);
             }
 
-            return accessorDoc;
+            return fieldDoc;
         }
 
 
@@ -1265,16 +1264,16 @@ namespace Fennelin.Primitives.Implementers
                 });
             // The first template parameter is the element in both GetDock and SetDock. It is the
             // object the generated code reads from or writes to, and the one null-guarded.
-            ParameterMember valueParameter = parameters.First();
+            ParameterMember elementParameter = parameters.First();
 
-            string validName = valueParameter.Name;
+            string elementName = elementParameter.Name;
             string callName = getAccessor ? this.DependencyPropertyObserveName : this.DependencyPropertyUpdateName;
             string format = getAccessor ? "return ({0}){1}.GetValue({2});" : "{1}.SetValue({2}, value);";
 
-            BlockMember block = new BlockMember(memberName, string.Format(format, this.TypeName, validName, callName));
+            BlockMember block = new BlockMember(memberName, string.Format(format, this.TypeName, elementName, callName));
             // The target is guarded against null, with the exception always described since only doc
             // members are written, before GetValue or SetValue is called on it.
-            block.AddGuards(Guard.NotNull(this.CreateDoc(), valueParameter.Name, forceDescription: true));
+            block.AddGuards(Guard.NotNull(this.CreateDoc(), elementParameter.Name, forceDescription: true));
 
             XElement docMember = XmlDocumentation.GetDocMember(member);
 

@@ -326,13 +326,13 @@ namespace Fennelin.Primitives.Members
                     {
                         // Only the part before the first '.' is looked up, so "%see:type.Member%"
                         // keeps ".Member" after the expanded type name.
-                        var expanderParts2 = expanderParts[i].Split(new[] { '.' }, 2);
-                        var expanderName2 = expanderParts2[0];
-                        if (expanders_.ContainsKey(expanderName2))
+                        var partSegments = expanderParts[i].Split(new[] { '.' }, 2);
+                        var partName = partSegments[0];
+                        if (expanders_.ContainsKey(partName))
                         {
-                            expanderParts2[0] = expanders_[expanderName2];
+                            partSegments[0] = expanders_[partName];
                         }
-                        expanderParts[i] = string.Join(".", expanderParts2);
+                        expanderParts[i] = string.Join(".", partSegments);
                     }
                     newValue.AppendFormat(expandedFormat, expanderParts);
                 }
@@ -413,21 +413,21 @@ namespace Fennelin.Primitives.Members
             }
             // ReSharper restore ExpressionIsAlwaysNull
 
-            var corrType = args.FirstOrDefault() as string ?? "";
-            if (corrType.StartsWith("%lookup:"))
+            var firstArgument = args.FirstOrDefault() as string ?? "";
+            if (firstArgument.StartsWith("%lookup:"))
             {
-                var corrTypeMember = corrType.Split(new[]{':'}, 2)[1];
-                var corrTypeSeparator = corrTypeMember.LastIndexOf('.');
+                var lookupMember = firstArgument.Split(new[]{':'}, 2)[1];
+                var memberSeparator = lookupMember.LastIndexOf('.');
                 // A member name without a '.' makes LastIndexOf return -1 and Substring throw.
-                var lookupTypeName = corrTypeMember.Substring(0, corrTypeSeparator);
-                var lookupMemberName = corrTypeMember.Substring(corrTypeSeparator + 1);
+                var lookupTypeName = lookupMember.Substring(0, memberSeparator);
+                var lookupMemberName = lookupMember.Substring(memberSeparator + 1);
                 
                 // The type name is matched case-insensitively across every loaded assembly, and
                 // the first match wins.
                 var lookupType = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(lookupTypeName, false, true)).FirstOrDefault(t => t != null);
                 if (lookupType == null)
                 {
-                    throw new InvalidOperationException("Could not find type for member " + corrTypeMember);
+                    throw new InvalidOperationException("Could not find type for member " + lookupMember);
                 }
 
                 // Overloaded members return several matches; only the first one's docs are used.
@@ -435,7 +435,7 @@ namespace Fennelin.Primitives.Members
                 var docs = XmlDocumentation.GetDocMember(member);
                 AddDocElements(docs.Elements());
             }
-            else if (corrType == "%inherit%")
+            else if (firstArgument == "%inherit%")
             {
                 InheritFrom = "";
             }

@@ -182,19 +182,19 @@ namespace Fennelin.Primitives.Members
             {
                 var innerGuardType = innerGuards.Key;
 
-                var vars = from g in innerGuards
-                           group g by g.ValueName;
+                var guardsByValue = from g in innerGuards
+                                    group g by g.ValueName;
 
-                foreach (var innerGuards2 in vars)
+                foreach (var valueGuards in guardsByValue)
                 {
-                    var varName = innerGuards2.Key;
+                    var varName = valueGuards.Key;
                     // Writes, for example, "value.GuardParam(\"value\")" followed by the chained
                     // guard calls and a closing ';'.
                     writer.WriteLine("{0}.Guard{1}(\"{0}\")", varName, innerGuardType);
 
                     using (Enclose.Indent(writer))
                     {
-                        innerGuards2.Iterate((i, last) => writer.WriteLine(),
+                        valueGuards.Iterate((i, last) => writer.WriteLine(),
                                              (i, guard) => guard.Write(writer));
                         writer.WriteLine(";");
                     }

@@ -160,13 +160,13 @@ namespace Fennelin.Primitives.Members
                 var previousCondition = j == 0 ? CompilationSymbol.None : conditionalGroups[j - 1].Key;
                 var upcomingCondition = j + 1 == conditionalGroups.Length ? CompilationSymbol.None : conditionalGroups[j + 1].Key;
 
-                const string em1 = "";
-                const string em2 = "#else";
-                const string em3 = "#if {0}{1}";
+                const string noOpening = "";
+                const string elseOpening = "#else";
+                const string ifOpening = "#if {0}{1}";
                 // A group whose symbol matches the previous group's is written as #else, so a
                 // symbol and its negation share one #if/#endif pair. This relies on the OrderBy
                 // above putting the two next to each other.
-                var opening = condition.IsUnconditional ? em1 : (previousCondition.Symbol == condition.Symbol ? em2 : em3);
+                var opening = condition.IsUnconditional ? noOpening : (previousCondition.Symbol == condition.Symbol ? elseOpening : ifOpening);
 
                 var writtenOpening = !string.IsNullOrEmpty(opening);
                 if (writtenOpening) writer.WriteLineUnindented(opening, condition.IsElseCondition ? "!" : "", condition.Symbol);

@@ -67,7 +67,7 @@ namespace Fennelin.Primitives.Members
                 // When the XML docs are read, this dictionary replaces the default one; a
                 // parameter absent from the param elements gets empty documentation below.
                 documentation = docMember.Elements("param").ToDictionary(
-                    paramDoc => paramDoc.Attribute("name").Value, paramdDoc => paramdDoc.GetElementValue());
+                    paramDoc => paramDoc.Attribute("name").Value, paramDoc => paramDoc.GetElementValue());
 
             }
             catch (Exception ex)
