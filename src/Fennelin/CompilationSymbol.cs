@@ -140,7 +140,7 @@ namespace Fennelin {
         }
 
         public override bool Equals(object obj) {
-            return obj is CompilationSymbol ? Equals((CompilationSymbol)obj) : false;
+            return obj is CompilationSymbol && Equals((CompilationSymbol)obj);
         }
 
         public bool Equals(CompilationSymbol other) {

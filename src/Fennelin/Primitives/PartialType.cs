@@ -943,7 +943,7 @@ namespace Fennelin.Primitives
                 // A group other than the first always needs a separator. The first group needs one
                 // only when no unconditional inheritors were written in the unconditional run.
                 if ( i > 0 || ( i == 0 && !hasUnconditionalInheritors ) )
-                    writer.WriteLine( "    {0}", i > 0 || preceded ? ( "," ) : ":" );
+                    writer.WriteLine( "    {0}", i > 0 || preceded ? "," : ":" );
                 else if ( i == 0 )
                     writer.WriteLine();
             } );

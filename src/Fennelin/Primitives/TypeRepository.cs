@@ -107,7 +107,7 @@ namespace Fennelin.Primitives
             var valueString = Convert.ToString(value, CultureInfo.InvariantCulture);
 
             if (value is string)
-                return EscapeString((valueString));
+                return EscapeString(valueString);
 
             if (typeof(T).IsEnum)
             {

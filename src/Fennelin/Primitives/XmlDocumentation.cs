@@ -293,14 +293,10 @@ namespace Fennelin.Primitives
                 var paths =
                     from baseDir in searchLocations
                     from dirName in FallbackDirectoryNames
-                    select new { baseDir, dirName }
-                    into a
-                    select new { a, filePath = CombinePath(a.baseDir, a.dirName, fileName) }
-                        into a
-                        select new { a, file = new FileInfo(a.filePath) }
-                            into a
-                            where a.file.Exists
-                            select a.file;
+                    let filePath = CombinePath(baseDir, dirName, fileName)
+                    let file = new FileInfo(filePath)
+                    where file.Exists
+                    select file;
 
                 // Note that a null value is stored if no file is found. So, future requests are quicker.
                 FileInfo foundFile = paths.FirstOrDefault();

@@ -1067,7 +1067,7 @@ namespace Fennelin.Primitives.Implementers
                     new { Write = writeCast,            Enable = useEmptyEndOfMethod,                                   Separate = false },
                     new { Write = dontChangeWhileReverting, Enable = silverlightRevertField,                            Separate = true },
                     new { Write = assertNotReadOnly,    Enable = silverlightIsParentFreezable,                          Separate = true },
-                    new { Write = getNewValue,          Enable = silverlightCoerceNoOps ? true : silverlightValidationNoOps, Separate = false },
+                    new { Write = getNewValue,          Enable = silverlightCoerceNoOps || silverlightValidationNoOps,  Separate = false },
                     new { Write = coerce,               Enable = silverlightCoerceNoOps,                                Separate = true },
                     new { Write = validate,             Enable = silverlightValidationNoOps,                            Separate = true },
                     new { Write = freeze,               Enable = silverlightStyleFreezerHelper,                         Separate = true },
@@ -1133,7 +1133,7 @@ namespace Fennelin.Primitives.Implementers
                 {
                     // Static handlers get null change args from a subproperty change, since no
                     // property change occurred.
-                    writer.WriteLine("{0}(this, null);", changedHandler, typeof(DependencyPropertyChangedEventArgs).Name);
+                    writer.WriteLine("{0}(this, null);", changedHandler);
                 }
 
                 // A freezable parent is told about the change too, so it propagates up the owning

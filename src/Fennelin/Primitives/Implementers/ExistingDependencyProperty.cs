@@ -135,10 +135,9 @@ namespace Fennelin.Primitives.Implementers {
                 var wpfOptions = (FrameworkPropertyMetadataOptions[])Enum.GetValues(typeof(FrameworkPropertyMetadataOptions));
                 var frameworkProperties =
                     from value in wpfOptions
-                    select new { value, property = typeof(FrameworkPropertyMetadata).GetProperty(value.ToString(), typeof(bool)) }
-                    into a
-                    where a.property != null
-                    select new { a.value, a.property };
+                    let property = typeof(FrameworkPropertyMetadata).GetProperty(value.ToString(), typeof(bool))
+                    where property != null
+                    select new { value, property };
 
                 foreach (var fp in frameworkProperties)
                 {

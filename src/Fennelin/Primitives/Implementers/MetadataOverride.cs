@@ -114,8 +114,7 @@ namespace Fennelin.Primitives.Implementers
             // type, or when the base type declares an instance property with the same name and
             // type.
             isInherited_ = ownerType.IsAssignableFrom(baseType)
-                ? true
-                : baseType.GetProperties(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Any(p => p.Name == AccessorName && p.PropertyType == Type);
+                || baseType.GetProperties(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Any(p => p.Name == AccessorName && p.PropertyType == Type);
 
 
             OverrideInSilverlight = true;

@@ -89,7 +89,7 @@ namespace Fennelin.Primitives.Implementers
                 AccessorMember accessor =
                     new AccessorMember(AccessorName, TypeName)
                     {
-                        Doc = CreateDoc().AddSummary(TemplatePart<T>.DescriptionFormat, Description),
+                        Doc = CreateDoc().AddSummary(DescriptionFormat, Description),
                         Modifiers = AccessorModifiers,
                         ObserveMember = CreateAccessorBlock(ObserveAccessorName, String.Format("return this.{0};", FieldName)),
                         Helpers = { helper }
@@ -153,13 +153,11 @@ namespace Fennelin.Primitives.Implementers
         {
             // Every step targets the part's backing field and runs in OnApplyTemplate. Only the
             // assignment step writes the variable.
-            var initializer = new InitializationMember(FieldName, String.Format(format, args));
+            return new InitializationMember(FieldName, String.Format(format, args))
             {
-                initializer.MemberScope = "OnApplyTemplate";
-                initializer.WriteVariableAssignment = writeAssignment;
-            }
-
-            return initializer;
+                MemberScope = InitializationMember.OnApplyTemplateMemberScope,
+                WriteVariableAssignment = writeAssignment
+            };
         }
     }
 }

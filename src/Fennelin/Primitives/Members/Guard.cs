@@ -91,7 +91,6 @@ namespace Fennelin.Primitives.Members
         }
 
         private Guard()
-            : base()
         {
             isEmpty_ = true;
             doc_ = null;

@@ -23,7 +23,7 @@ namespace Fennelin.Primitives.Members
         {
             // Writes only the parameter's type and name, with no modifiers or separator; the
             // calling method supplies the commas between parameters.
-            writer.Write(format: "{0} {1}", args: new object[] { Type, Name });
+            writer.Write("{0} {1}", Type, Name);
         }
     }
 }
