@@ -1209,8 +1209,7 @@ namespace Fennelin.Primitives
                         onApplyTemplateMethod.Modifiers = "public override";
                         generatedMethods.Add( onApplyTemplateMethod );
 
-                        var additionalMethod = new MethodMember( "InitializeTemplateParts", "void" );
-                        additionalMembers.Add( additionalMethod );
+                        additionalMembers.Add( new MethodMember( "InitializeTemplateParts", "void" ) );
                     }
 
                     // Hook declarations are added after every constructor and override in this

@@ -35,8 +35,7 @@ namespace Fennelin.Primitives
             // Folds the segments left to right, so ("a", "b", "c") becomes
             // Path.Combine(Path.Combine("a", "b"), "c"). A rooted later segment discards
             // everything before it.
-            string fullPath = pathSegments.Aggregate(Path.Combine);
-            return fullPath;
+            return pathSegments.Aggregate(Path.Combine);
         }
 
         /// <summary>
@@ -86,8 +85,7 @@ namespace Fennelin.Primitives
 
             // No space is inserted before a piece that starts with punctuation, so "see" followed
             // by "." joins as "see." rather than "see .".
-            string value = nodeValues.Join((i, last) => Char.IsPunctuation(nodeValues[i], 0) ? "" : " ", (i, v) => v);
-            return value;
+            return nodeValues.Join((i, last) => Char.IsPunctuation(nodeValues[i], 0) ? "" : " ", (i, v) => v);
         }
 
         /// <summary>
@@ -141,8 +139,7 @@ namespace Fennelin.Primitives
 
             // First throws when no member element carries the id, so a documented assembly that
             // lacks this particular member fails here.
-            XElement xmlDoc = elements.First();
-            return xmlDoc;
+            return elements.First();
         }
 
         /// <summary>

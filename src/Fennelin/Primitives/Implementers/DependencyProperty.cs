@@ -408,8 +408,7 @@ namespace Fennelin.Primitives.Implementers
                 if (this.IsSilverlightShimRequired)
                 {
                     DependencyPropertyMetadata metadata = this.BuildRegistrationArguments(true);
-                    var shim = this.CreateChangedCallbackShim(metadata);
-                    yield return shim;
+                    yield return this.CreateChangedCallbackShim(metadata);
                 }
 
                 // This check runs after the yields, so it only fires once the enumeration has been

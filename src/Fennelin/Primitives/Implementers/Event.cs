@@ -170,9 +170,7 @@ namespace Fennelin.Primitives.Implementers {
 			string eventName = existingEvent.Name;
 			// Only the first character is lowered, for example "PropertyChanged" becomes
 			// "propertyChanged"; an empty name would throw here.
-			string raiserName = Char.ToLowerInvariant(eventName[0]) + eventName.Substring(1);
-
-			return raiserName;
+			return Char.ToLowerInvariant(eventName[0]) + eventName.Substring(1);
 		}
 
 		private static string GetExistingEventDescription(EventInfo existingEvent) {
@@ -184,9 +182,7 @@ namespace Fennelin.Primitives.Implementers {
 			// "x changes".
 			Ensure.ArgSatisfies(summary.StartsWith(EventSummaryPrefix), "existingEvent", "Documentation for event {0} does not begin with expected '{1}' text.", existingEvent.Name, EventSummaryPrefix);
 
-			string description = summary.Substring(EventSummaryPrefix.Length).TrimEnd('.');
-
-			return description;
+			return summary.Substring(EventSummaryPrefix.Length).TrimEnd('.');
 		}
 	}
 }

@@ -387,8 +387,7 @@ namespace Fennelin.Primitives.Implementers {
                 return null;
 
             FieldInfo field = GetDependencyPropertyField(existingProperty);
-            string summary = XmlDocumentation.GetSummary(field);
-            return summary;
+            return XmlDocumentation.GetSummary(field);
         }
     }
 }

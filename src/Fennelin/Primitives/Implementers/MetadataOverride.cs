@@ -46,8 +46,6 @@ namespace Fennelin.Primitives.Implementers
         {
             get
             {
-                var memberScope = FieldTypeName;
-
                 DependencyPropertyMetadata wpfArgs = BuildRegistrationArguments(false);
 
                 // The OverrideMetadata call is a statement, not an assignment, so no variable
@@ -55,7 +53,7 @@ namespace Fennelin.Primitives.Implementers
                 yield return new InitializationMember(AccessorName, w => WriteMetadataOverride(w, wpfArgs))
                 {
                     Condition = CompilationSymbol.NotSilverlight,
-                    MemberScope = memberScope,
+                    MemberScope = FieldTypeName,
                     WriteVariableAssignment = false
                 };
 

@@ -90,8 +90,7 @@ namespace Fennelin.Primitives.Implementers
                     CompilationSymbol symbol = defaultValue.Key;
                     string value = defaultValue.Value;
 
-                    InitializationMember member = new InitializationMember(FieldName, value) { Condition = symbol };
-                    yield return member;
+                    yield return new InitializationMember(FieldName, value) { Condition = symbol };
                 }
             }
         }
@@ -130,7 +129,7 @@ namespace Fennelin.Primitives.Implementers
                 updateAccessor.PreContent = writer => writer.WriteLine("this.{0}(ref value);", CoerceAction);
                 updateAccessor.AddGuards(Guard.ChangeValueName(Guards, "value"));
 
-                AccessorMember accessor = new AccessorMember(AccessorName, TypeName)
+                return new AccessorMember(AccessorName, TypeName)
                 {
                     Doc = CreateDoc().AddSummary(isExtraAccessible ? "Gets {0}." : DescriptionFormat, Description),
                     Modifiers = AccessorModifiers,
@@ -138,8 +137,6 @@ namespace Fennelin.Primitives.Implementers
                     UpdateMember = updateAccessor,
                     Helpers = { coerceAction, observerAction, changeAction }
                 };
-
-                return accessor;
             }
         }
 

@@ -44,9 +44,7 @@ namespace Fennelin.Primitives.Implementers
                     if (!InitializeDefaultValueInConstructor(defaultValue.Value))
                         continue;
 
-                    var member = new InitializationMember(AccessorName, defaultValue.Value);
-                    member.Condition = defaultValue.Key;
-                    yield return member;
+                    yield return new InitializationMember(AccessorName, defaultValue.Value) { Condition = defaultValue.Key };
                 }
 
                 var memberScope = Parent.TypeNamePrefix;

@@ -86,15 +86,13 @@ namespace Fennelin.Primitives.Implementers
                     helper.Attributes.Add(AttributeMember.SuppressMessage(GlobalSettings.CodeAnalysisRuleNamespace, GlobalSettings.WeakEventCodeAnalysisRule, "Template parts are guaranteed to be local to the control."));
                 }
 
-                AccessorMember accessor =
-                    new AccessorMember(AccessorName, TypeName)
-                    {
-                        Doc = CreateDoc().AddSummary(DescriptionFormat, Description),
-                        Modifiers = AccessorModifiers,
-                        ObserveMember = CreateAccessorBlock(ObserveAccessorName, String.Format("return this.{0};", FieldName)),
-                        Helpers = { helper }
-                    };
-                return accessor;
+                return new AccessorMember(AccessorName, TypeName)
+                {
+                    Doc = CreateDoc().AddSummary(DescriptionFormat, Description),
+                    Modifiers = AccessorModifiers,
+                    ObserveMember = CreateAccessorBlock(ObserveAccessorName, String.Format("return this.{0};", FieldName)),
+                    Helpers = { helper }
+                };
             }
         }
 
