@@ -63,7 +63,7 @@ namespace Fennelin {
         /// <summary>
         /// Gets whether this condition covers the entirety of another condition.
         /// </summary>
-        /// <param name="target">The condition to test for bieng a sub-set of this condition.</param>
+        /// <param name="target">The condition to test for being a sub-set of this condition.</param>
         /// <returns>Simply returns whether this condition is unconditional or if
         /// the conditions are equal.</returns>
         public bool Covers(CompilationSymbol target) {

@@ -36,7 +36,7 @@ namespace Fennelin.Primitives.Implementers
 
 
         /// <summary>
-        /// The name of the FreezeProperies method.
+        /// The name of the FreezeProperties method.
         /// </summary>
         public const string FreezePropertiesName = "FreezeProperties";
 
@@ -233,7 +233,7 @@ namespace Fennelin.Primitives.Implementers
         }
 
 
-        #region Freezeable generation code.
+        #region Freezable generation code.
 
         MethodMember CreateCreateInstanceCoreMethod()
         {
@@ -472,7 +472,7 @@ namespace Fennelin.Primitives.Implementers
                 Attributes = { OnEventAttribute }
             };
         }
-        #endregion Freezeable generation code.
+        #endregion Freezable generation code.
 
 
 

@@ -16,7 +16,7 @@ namespace Fennelin.Primitives.Implementers
     /// <remarks>
     /// When creating an instance of <see cref="MetadataOverride{T}"/>, its intended
     /// owner type is passed explicitly. In cases where a new dependency property
-    /// is declared and immediately overriden using <see
+    /// is declared and immediately overridden using <see
     /// cref="MetadataOverride{T}"/>, the owner type can not be obtained using
     /// <see cref="DependencyProperty.OwnerType"/> as the property in question has
     /// not yet been registered.
